@@ -1,0 +1,953 @@
+/*
+ * Holds one launcher entry: its saved settings plus the runtime state of the control that hosts or
+ * starts the application. XmlSerializer saves the public read/write members, while everything
+ * marked XmlIgnore is rebuilt at run time, such as the icon, control, window handle and data
+ * template. InitializeInfoView must run before the start, close, placement, priority and bitmap
+ * methods do anything. Each of them delegates to the InfoViewControl it creates, and several
+ * silently do nothing while that control is null. Changing IsVisible or Section recomputes the
+ * data template and can close the application. All changes, including events relayed from the
+ * control, reach listeners through PropertyChanged with the new value attached.
+ */
+using System;
+using System.Windows.Media.Imaging;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Xml.Serialization;
+using System.Windows.Threading;
+using ixvevo.SmartCenter.InfoViews;
+using ixvevo.SmartCenter.Lib;
+using ixvevo.SmartCenter.Net;
+using ixvevo.SmartCenter.Win32;
+using System.Windows.Media.Animation;
+using System.Xml;
+using System.ComponentModel;
+
+namespace ixvevo.SmartCenter.AppManagement
+{
+    /// <summary>
+    /// Serializable covers binary formatting of fields, where the NonSerialized fields below are
+    /// skipped; XmlIgnore separately keeps members out of the XML settings.
+    /// </summary>
+    [Serializable]
+    public class AppManagementSetting :  INotifyPropertyChanged
+    {
+        /// <summary>
+        /// XmlSerializer calls this constructor before filling in saved values, so these are also
+        /// the defaults for anything missing from the file.
+        /// </summary>
+        public AppManagementSetting()
+        {
+            isShowing = false;
+            IconName = "";
+            FilterInclude = new AMSFilter();
+            FilterExclude = new AMSFilter();
+            LocalizedDisplayNames = new SerializableDictionary<string, string>();
+            InitialCollectionIndex = int.MaxValue; 
+            UseDefaultAutoPlay = true;
+        }
+
+        /// <summary>
+        /// Path, visibility, showing state and index go straight to the fields, so the IsVisible
+        /// setter's close and notification never run here. Section and DisplayName do pass through
+        /// their setters, but with no control or listener yet and IsVisible still false, they only
+        /// store the values. LocalizedDisplayNames ends up as the same instance as org's, so
+        /// SetCustomDisplayName on either entry changes the names of both. InitialCollectionIndex
+        /// is reset to int.MaxValue rather than copied.
+        /// </summary>
+        public AppManagementSetting(AppManagementSetting org)
+        {
+            this.UserEditable = org.UserEditable;
+            this.RunAtStartup = org.RunAtStartup;
+            this.RemoveFromTaskbar = org.RemoveFromTaskbar;
+            this.appPath = org._RawAppPath;
+            this.AppParameters = org.AppParameters;
+            this.AllowAttach = org.AllowAttach;
+            this.Section = org.Section;
+            this.AmsType = org.AmsType;
+            this.DisplayName = org.DisplayName;
+            this.isVisible = org.IsVisible;
+            this.isShowing = org.IsShowing;
+            this.collectionIndex = org.CollectionIndex;
+            this.IconName = org.IconName;
+            this.UserDeleted = org.UserDeleted;
+            this.InDefaultSet = org.InDefaultSet;
+            this.AppId = org.AppId;
+            if (this.FilterInclude == null)
+            {
+                this.FilterInclude = new AMSFilter();
+            }
+            this.FilterInclude = org.FilterInclude;
+            if (this.FilterExclude == null)
+            {
+                this.FilterExclude = new AMSFilter();
+            }
+            this.FilterExclude = org.FilterExclude;
+            if (this.LocalizedDisplayNames == null)
+            {
+                this.LocalizedDisplayNames = new SerializableDictionary<string, string>();
+            }
+            this.LocalizedDisplayNames = org.LocalizedDisplayNames;
+            this.InitialCollectionIndex = int.MaxValue;
+            this.UseDefaultAutoPlay = org.UseDefaultAutoPlay;
+        }
+
+        #region Properties
+    
+    
+        bool _userDefaultAutoPlay = true;
+        public bool UseDefaultAutoPlay {
+            get { return _userDefaultAutoPlay; }
+            set { _userDefaultAutoPlay = value; }
+        }
+        public bool AllowAttach { get; set; }
+
+        //store applications as instances of AppManagementSetting identified with guids
+        public Guid AppId { get; set; }
+
+        public string AppParameters { get; set; }
+
+        /// <summary>
+        /// Returns the stored, unexpanded path, the same text that _RawAppPath writes to the XML.
+        /// </summary>
+        public string GetRawAppPath()
+        {
+            return appPath;
+        }
+
+        /// <summary>
+        /// Single backing field for both path properties; it holds whatever was assigned, so a path
+        /// set through AppPath in already expanded form is saved expanded.
+        /// </summary>
+        string appPath;
+
+        [XmlElement("AppPath")]
+        //no else statement since the un-Expanded file system path shall be used by this ams item.
+        //that is the path shall work under both x86 and x32-bit. in x64 os the ExpandProgramFilesAndProgramFilesx86 method will take care of the translation
+        //so don't add that functionality here - expanding the path here will cause trouble if the path is relocated and so will be invalid on another os and with different conditions
+        public string _RawAppPath
+        {
+            get { return appPath; }
+            set { appPath = value; }
+        }
+
+        [XmlIgnore]
+        public string AppPath
+        {
+            get
+            {
+                if (!string.IsNullOrEmpty(appPath))
+                {
+                    // Expanded on every read, Program Files variants first and then nested
+                    // environment variables; a null or empty path comes back unchanged.
+                    return FolderPathHelper.ExpandPathNestedEnvironmentVariables(FolderPathHelper.ExpandProgramFilesAndProgramFilesx86(appPath));
+                }
+                return appPath;
+            }
+            set
+            {
+                appPath = value;
+            }
+        }
+
+        #region runtime - non serializable properties
+
+        /// <summary>
+        /// Runtime list position kept out of both serializers, though the copy constructor does
+        /// carry it over.
+        /// </summary>
+        [NonSerialized]
+        int collectionIndex;
+        [XmlIgnore]
+        public int CollectionIndex
+        {
+            get { return collectionIndex; }
+            set { collectionIndex = value; }
+        }
+
+        [NonSerialized]
+        bool crashed;
+        /// <summary>
+        /// Runtime flag only, never written to the settings.
+        /// </summary>
+        [XmlIgnore]
+        public bool Crashed
+        {
+            get { return crashed; }
+            set { crashed = value;}
+        }
+        #endregion
+
+        string displayName;
+        public string DisplayName
+        {
+            get { return displayName; }
+            set
+            {
+                // Raises DisplayName only when the text actually changes.
+                if (displayName != value)
+                {
+                    displayName = value;
+                    NotifyPropertyChanged("DisplayName", displayName);
+                }
+            }
+        }
+
+        Color chromeColor;
+        /// <summary>
+        /// Saved to XML and notified on every assignment, even with an unchanged color;
+        /// CustomChromeColor notifies the same way but is not saved.
+        /// </summary>
+        public Color ChromeColor
+        {
+            get { return chromeColor; }
+            set
+            {
+                chromeColor = value;
+                NotifyPropertyChanged("ChromeColor", chromeColor);
+            }
+        }
+
+        Color customChromeColor;
+        [XmlIgnore]
+        public Color CustomChromeColor
+        {
+            get { return customChromeColor; }
+            set
+            {
+                customChromeColor = value;
+                NotifyPropertyChanged("CustomChromeColor", customChromeColor);
+            }
+        }
+
+        /// <summary>
+        /// Level "0" keeps this switch off unless configured; it gates the trace line in
+        /// AsyncUpdateWindowSizeAndPos.
+        /// </summary>
+        static readonly TraceSwitch traceWin32 = new TraceSwitch("Win32", "Win32 calls tracing", "0");
+
+        BitmapSource icon;
+        [XmlIgnore]
+        public BitmapSource Icon
+        {
+            // Loads lazily and caches the first image found, so the sources are tried only until
+            // one succeeds or IconName is reassigned.
+            get
+            {
+                try
+                {
+                    if (icon != null)
+                    {
+                        return icon;
+                    }
+
+                    // When IconName is not the empty string, it is tried as an internal PNG
+                    // resource name and then as an image file path, before the executable at the
+                    // expanded AppPath is tried.
+                    if (IconName != "")
+                    {
+                        //try to load icon from internal png resource
+                        icon = IconLoader.LoadInternalPngIcon( IconName );
+
+                        if ( icon != null)
+                        {
+                            return icon;
+                        }
+
+                        //try to load icon from file
+                        icon = IconLoader.LoadImageFromFile(IconName);
+                        if (icon != null)
+                        {
+                            return icon;
+                        }
+                    }
+
+                    //try to load icon from executable
+                    icon = IconLoader.LoadIconFromExe(AppPath); 
+                    if (icon != null)
+                    {
+                        return icon;
+                    }
+                    // Reached only when every source returned null; the internal PNG named
+                    // custom_nr becomes the cached icon.
+                    icon = IconLoader.LoadInternalPngIcon("custom_nr");
+
+                }
+                catch
+                {
+                    //no exception handling - since error should be displayed in Diagnostics only..
+                }
+
+                // Any exception from a loader is swallowed, so the result is whatever icon held at
+                // that point, which can be null.
+                return icon;
+            }
+           
+        }
+
+
+        public AMSFilter FilterInclude { get; set; }
+        public AMSFilter FilterExclude { get; set; }
+
+
+        /// <summary>
+        /// Keys read by GetDisplayName: "Custom", the language, country and language-country codes,
+        /// and "Load".
+        /// </summary>
+        public SerializableDictionary<string, string> LocalizedDisplayNames { get; set; }
+
+        public int InitialCollectionIndex { get; set; }
+
+        string iconName;
+        public string IconName
+        {
+            get { return iconName; }
+            set
+            {
+                // Clearing the cache and raising "Icon" with null makes bound views read Icon
+                // again, which then loads from the new name.
+                iconName = value;
+                icon = null;
+                NotifyPropertyChanged("Icon", icon);
+            }
+        }
+
+        public bool InDefaultSet { get; set; }
+
+        public bool IsHostedApp
+        {
+            // True for every AppType except ShortcutToExe; MoveAppWindowOffscreen acts only on
+            // these.
+            get { return this.AmsType != AppType.ShortcutToExe; }
+        }
+
+        [NonSerialized]
+        bool isShowing;
+        [XmlIgnore]
+        public bool IsShowing
+        {
+            get { return isShowing; }
+            set { isShowing = value; }
+        }
+
+        bool isVisible;
+        public bool IsVisible
+        {
+            get { return isVisible; }
+            set
+            {
+                // Assigning the same value returns early, so there is no close, template change or
+                // notification.
+                if (isVisible == value)
+                {
+                    return;
+                }
+
+                // Hiding closes with force before the flag changes, so the Jason check in
+                // CloseApplication does not apply.
+                if (!value)
+                {
+                    CloseApplication(true);
+                }
+
+                isVisible = value;
+                // RuntimeVisible is reset together with IsVisible; afterward a process exit can
+                // clear RuntimeVisible alone.
+                runTimeVisible = value;
+
+                // Must follow the assignment, since DetermineDataTemplate reads IsVisible.
+                DetermineDataTemplate();
+                NotifyPropertyChanged("IsVisible", isVisible);
+
+            }
+        }
+
+        public bool RemoveFromTaskbar { get; set; }
+
+        public bool RunAtStartup { get; set; }
+
+        InfoViewSection section;
+        public InfoViewSection Section
+        {
+            get { return section; }
+            set
+            {
+                if (section != value)
+                {
+                    section = value;
+
+                    // Recomputed before any close. A visible entry moved to a section other than
+                    // Top or Off computes InvisibleTemplate, which keeps the previous template.
+                    DetermineDataTemplate();
+
+                    if (section == InfoViewSection.Off)
+                    {
+                        // A non-forced close, skipped when Jason is 13. A new Section does not
+                        // change the control type already picked in InitializeInfoView.
+                        CloseApplication(false);
+                    }
+
+                    NotifyPropertyChanged("Section", section);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Written as the "Type" element, not "AmsType".
+        /// </summary>
+        [XmlElement("Type")]
+        public AppType AmsType { get; set; }
+
+        /// <summary>
+        /// Indicates whether the user deleted the application.
+        /// Note that this application still may appear in the app list
+        /// if it's part of the default set.
+        /// </summary>
+        public bool UserDeleted { get; set; }
+
+        /// <summary>
+        /// Indicates whether an application can be edited or
+        /// removed by the user.
+        ///  HINT: when an existing database gets updated, make sure to set all loadled ams
+        ///  = non default to UserEditable = true...
+        /// </summary>
+        public bool UserEditable { get; set; }
+
+
+        /// <summary>
+        /// Runtime copy of IsVisible that a detected process exit can clear without touching the
+        /// saved IsVisible or raising a notification.
+        /// </summary>
+        bool runTimeVisible;
+        [XmlIgnore]
+        public bool RuntimeVisible
+        {
+            get { return runTimeVisible; }
+            set { runTimeVisible = value; }
+        }
+
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// IsUseUICulture goes to StringResourceLoader.GetLangCountryInfo, which supplies the three
+        /// codes checked below.
+        /// </summary>
+        internal string GetDisplayName( bool IsUseUICulture )
+        {
+            string langCode;
+            string langCountryCode;
+            string countryCode = StringResourceLoader.GetLangCountryInfo(out langCountryCode, out langCode, IsUseUICulture);
+
+            string dispName = DisplayName;
+
+            // A missing dictionary is created with "Custom" set to the current DisplayName, so
+            // later calls with resolved codes keep returning that name.
+            if (LocalizedDisplayNames == null)
+            {
+                LocalizedDisplayNames = new SerializableDictionary<string, string>();
+                LocalizedDisplayNames["Custom"] = dispName;
+            }
+
+            // If any of the three codes is empty, the localized entries are ignored and
+            // DisplayName is returned.
+            if (!String.IsNullOrEmpty(langCode) && !String.IsNullOrEmpty(langCountryCode) && !String.IsNullOrEmpty(countryCode) && LocalizedDisplayNames != null)
+            {
+                // "Custom" overrides everything, including "Load".
+                if (LocalizedDisplayNames.HashTable.ContainsKey("Custom"))
+                {
+                    dispName = LocalizedDisplayNames.HashTable["Custom"];
+                    return dispName;
+                }
+
+                // Each later match overwrites the earlier one, so langCode beats countryCode,
+                // which beats langCountryCode. With entries for both langCountryCode and langCode,
+                // the langCode text is used.
+                if (LocalizedDisplayNames.HashTable.ContainsKey(langCountryCode))
+                {
+                    dispName = LocalizedDisplayNames[langCountryCode];
+                }
+                if (LocalizedDisplayNames.HashTable.ContainsKey(countryCode))
+                {
+                    dispName = LocalizedDisplayNames[countryCode];
+                }
+                if (LocalizedDisplayNames.HashTable.ContainsKey(langCode))
+                {
+                    dispName = LocalizedDisplayNames[langCode];
+                }
+
+                // A "Load" entry that resolves to a non-empty system string overrides all the code
+                // matches.
+                if (LocalizedDisplayNames.HashTable.ContainsKey("Load"))
+                {
+                    string dispLoadName = LocalizedDisplayNames["Load"];
+                    if (!string.IsNullOrEmpty(dispLoadName))
+                    {
+                        dispLoadName = System.Environment.ExpandEnvironmentVariables(dispLoadName);
+
+                        // After environment expansion the entry reads "source,id". For example,
+                        // "name,-42" gives source "name" and resource id 42, because leading and
+                        // trailing '-' and spaces are trimmed from the id. Parts after the second
+                        // are ignored.
+                        string[] tmp = dispLoadName.Split(',');
+                        if (tmp.Length > 1)
+                        {
+                            string name = tmp[0];
+                            // uint.Parse runs before the emptiness check, so an empty or
+                            // non-numeric id throws out of this method.
+                            uint resid = uint.Parse(tmp[1].Trim(new char[] { '-', ' ' }));
+                            if (!String.IsNullOrEmpty(name) && !String.IsNullOrEmpty(tmp[1]))
+                            {
+                                string localizedDisplayName = StringResourceLoader.GetSystemString(name, resid);
+                                if (!string.IsNullOrEmpty(localizedDisplayName))
+                                {
+                                    dispName = localizedDisplayName;
+                                }
+                            }
+                        }
+                    }
+                }
+
+                // An empty result, such as a matching entry stored empty, falls back to
+                // DisplayName.
+                if (String.IsNullOrEmpty(dispName))
+                {
+                    dispName = DisplayName;
+                }
+            }
+            return dispName;
+        }
+
+        /// <summary>
+        /// this method is used to set a custom display name
+        /// so that it will be NOT overridden with any
+        /// auto translation!
+        /// </summary>
+        /// <param name="dispName"></param>
+        internal void SetCustomDisplayName(string dispName)
+        {
+            // Null or empty names are ignored. Otherwise every other entry, including "Load" and
+            // the language entries, is removed, leaving "Custom" as the only key.
+            if (!String.IsNullOrEmpty(dispName))
+            {
+                LocalizedDisplayNames.HashTable.Clear();
+                LocalizedDisplayNames["Custom"] = dispName;
+                DisplayName = dispName;
+            }
+        }
+
+        [XmlIgnore]
+        public BitmapSource InfoviewBitmapSource
+        {
+            get
+            {
+                // Null without a control; writes are dropped until InitializeInfoView has created
+                // one.
+                if (InfoViewControl == null)
+                {
+                    return null;
+                }
+                else
+                {
+                    return InfoViewControl.InfoviewBitmapSource;
+                }
+            }
+            set
+            {
+                if (InfoViewControl != null)
+                {
+                    InfoViewControl.InfoviewBitmapSource = value;
+                }
+            }
+            
+        }
+
+
+        /// <summary>
+        /// Assigned only by InitializeInfoView, and it stays set after UninitializeInfoView.
+        /// </summary>
+        [XmlIgnore]
+        public InfoViewBaseControl InfoViewControl { get; private set; }
+
+
+        [XmlIgnore]
+        public IntPtr WindowHandle
+        {
+            get 
+            {
+                // IntPtr.Zero while no control exists, which MoveAppWindowOffscreen treats as no
+                // window.
+                if (InfoViewControl == null)
+                {
+                    return IntPtr.Zero;
+                }
+                return InfoViewControl.MainWindowHandle;
+            }
+                
+        }
+
+        [XmlIgnore]
+        public string CurrentDataTemplate
+        {
+            get
+            {
+                // Computed on first read. The result can still be empty when the computed template
+                // is InvisibleTemplate or the mode is NONE.
+                if (String.IsNullOrEmpty(_currentDataTemplate))
+                {
+                    DetermineDataTemplate();
+                }
+                return _currentDataTemplate;
+            }
+            set
+            {
+                _currentDataTemplate = value;
+                NotifyPropertyChanged("CurrentDataTemplate", _currentDataTemplate);
+            }
+        }
+        /// <summary>
+        /// Saved with the settings; CloseApplication skips non-forced closes when it equals 13.
+        /// </summary>
+        public int Jason { get; set; }
+
+        /// <summary>
+        /// Public field, so writing it directly skips the notification that the CurrentDataTemplate
+        /// setter raises.
+        /// </summary>
+        [XmlIgnore]
+        public string _currentDataTemplate = String.Empty;
+
+        #endregion
+        #region INotifyPropertyChanged Members
+
+        /// <summary>
+        /// The Synchronized accessors lock on this instance while handlers are added or removed.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            add { bp += value; }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            remove { bp -= value; }
+        }
+
+        private PropertyChangedEventHandler bp;
+
+        /// <summary>
+        /// The value goes along as AmsPropertyChangedEventArgs.Data, so listeners need not read the
+        /// property back.
+        /// </summary>
+        private void NotifyPropertyChanged(string property, object args)
+        {
+            if (bp != null)
+            {
+                bp(this, new AmsPropertyChangedEventArgs(property, args));
+            }
+        }
+
+
+        /// <summary>
+        /// Requires InitializeInfoView to have created the control; otherwise this throws
+        /// NullReferenceException.
+        /// </summary>
+        public BitmapSource CreateInfoviewBitmapImage()
+        {
+            return InfoViewControl.CreateInfoviewBitmapSource();
+        }
+
+        #endregion
+        #region INITIALIZE Methods
+        /// <summary>
+        /// Creates and wires a control only once. Returns true only on the call that created it,
+        /// and false when a control already exists or AmsType has no matching case.
+        /// </summary>
+        public bool InitializeInfoView()
+        {
+            bool bInfoviewControlCreated = false;
+            if (InfoViewControl == null)
+            {
+                switch (AmsType)
+                {
+                    case AppType.InfoView:
+                    case AppType.ShortcutToWeb:
+                    case AppType.ShortcutToRss:
+                        // Section is read once here: Free gives a FreeInfoviewControl, and any
+                        // other section a DWMInfoviewControl.
+                        if (Section == InfoViewSection.Free)
+                        {
+                            InfoViewControl = new FreeInfoviewControl();
+                        }
+                        else
+                        {
+                            InfoViewControl = new DWMInfoviewControl();
+                        }
+                        bInfoviewControlCreated = true;
+                        break;
+
+                    case AppType.ShortcutToExe:
+                        InfoViewControl = new ShortCutInfoviewControl();
+                        bInfoviewControlCreated = true;
+                        break;
+                }
+
+                if (bInfoviewControlCreated)
+                {
+                    // The back-reference and event subscription are set before Initialize, so
+                    // events raised during initialization already reach this entry. A control
+                    // whose Ams is already set is kept, but it is not wired or initialized.
+                    if (InfoViewControl != null && InfoViewControl.Ams == null)
+                    {
+                        this.InfoViewControl.Ams = this;
+                        this.InfoViewControl.InfoviewControlEvents += new EventHandler<InfoviewEventHandler>(InfoViewControl_InfoviewControlEvents);
+                        this.InfoViewControl.Initialize();
+                    }
+                }
+            }
+            return bInfoviewControlCreated;
+        }
+
+        static readonly TraceSwitch traceDataTemplate = new TraceSwitch("DataTemplate", "DataTemplate switch calls tracing", "0");
+
+        /// <summary>
+        /// Maps visibility, section and the application's operation mode to a template name. For
+        /// example, visible in Top under CLASSIC yields "ClassicTemplate", and visible in Off
+        /// yields "SmallStaticTemplate".
+        /// </summary>
+        public void DetermineDataTemplate()
+        {
+            if (traceDataTemplate.TraceInfo)
+            {
+                Trace.WriteLine(String.Format("DetermineDataTemplate"));
+            }
+
+            // Kept for a visible entry in any other section, or when the running application is
+            // not a SmartCenterApp.
+            string newContentType = "InvisibleTemplate";
+
+            if (IsVisible)
+            {
+                if (Section == InfoViewSection.Top)
+                {
+                    SmartCenterApp sca = Application.Current as SmartCenterApp;
+                    if (sca != null)
+                    {
+                        switch (sca.CurrentOperationMode)
+                        {
+                            // NONE and unknown modes give an empty name, which also clears a
+                            // template set earlier.
+                            case SmartCenterApp.OperationMode.NONE:
+                                newContentType = String.Empty;
+                                break;
+                            case SmartCenterApp.OperationMode.BASIC:
+                                newContentType = "BasicTemplate";
+                                break;
+                            case SmartCenterApp.OperationMode.CLASSIC:
+                                newContentType = "ClassicTemplate";
+                                break;
+                            case SmartCenterApp.OperationMode.ULTIMATE:
+                                newContentType = "LiveTemplate";
+                                break;
+                            default:
+                                newContentType = String.Empty;
+                                break;
+                        }
+                    }
+                }
+                else if (Section == InfoViewSection.Off)
+                {
+                    newContentType = "SmallStaticTemplate";
+                }
+            }
+            else
+            {
+                newContentType = "InvisibleTemplate";
+            }
+
+
+            // InvisibleTemplate is never stored, so hiding an entry leaves the previous template
+            // in place; only a real change notifies.
+            if ((_currentDataTemplate != newContentType) && (String.Compare(newContentType, "InvisibleTemplate", true) != 0))
+            {
+                CurrentDataTemplate = newContentType;
+            }
+        }
+
+        /// <summary>
+        /// Every control event is relayed as a PropertyChanged under the same name; a "Process"
+        /// event, in any letter case, is first checked for an exit.
+        /// </summary>
+        void InfoViewControl_InfoviewControlEvents(object sender, InfoviewEventHandler e)
+        {
+            if (String.Compare(e.Property, "Process", true) == 0)
+            {
+                // App exit detected...
+                Process process = e.objectValue as Process;
+                if (process != null)
+                {
+                    bool exited = true;
+                    try
+                    {
+                        // If HasExited throws, exited stays true and the process is treated as
+                        // gone.
+                        exited = process.HasExited;
+                    }
+                    catch
+                    {
+                    }
+                    finally
+                    {
+                        if (exited)
+                        {
+                            // if app was terminated externally, change status.
+                            SmartCenterApp sca = Application.Current as SmartCenterApp;
+
+                            // Only a hosted app in the Top section loses RuntimeVisible, and only
+                            // while the application is not closing. IsVisible and the saved
+                            // settings stay as they are.
+                            if (sca != null && !sca.SmartCenterClosing && AmsType != AppType.ShortcutToExe && Section == InfoViewSection.Top)
+                            {
+                                RuntimeVisible = false;
+                            }
+                        }
+                    }
+                }
+            }
+
+            NotifyPropertyChanged(e.Property, e.objectValue);
+        }
+        public void UninitializeInfoView()
+        {
+            if (InfoViewControl != null)
+            {
+                // A new delegate for the same method and target removes the earlier subscription,
+                // since delegates compare by target and method.
+                this.InfoViewControl.InfoviewControlEvents -= new EventHandler<InfoviewEventHandler>(InfoViewControl_InfoviewControlEvents);
+            }
+        }
+        #endregion
+        #region PRECONTROL AppManagementSetting share functionality
+
+        public bool StartApplication()
+        {
+            // False when no control exists; otherwise the control's own result.
+            return (InfoViewControl != null && InfoViewControl.StartApplication());
+        }
+
+
+
+        public void MoveAppWindowOffscreen()
+        {    
+            // Applies only to hosted apps with a window. The current rectangle is read first, so a
+            // window whose left and top already equal SmartCenterApp.OffScreenPos is not moved
+            // again.
+            if (WindowHandle != IntPtr.Zero && IsHostedApp )
+            {
+                Win32.Win32.RECT rc;
+                Win32.Win32.GetWindowRect(WindowHandle, out rc);
+                if( rc.Left != SmartCenterApp.OffScreenPos || rc.Top != SmartCenterApp.OffScreenPos )
+                    UpdateWindowSizeAndPos(SmartCenterApp.OffScreenPos, SmartCenterApp.OffScreenPos, 0, 0,
+                        85u);
+            }
+        }
+
+
+
+        public void CloseApplication(bool bForce)
+        {
+            if (InfoViewControl != null)
+            {
+                // A non-forced close does nothing when Jason is 13. The IsVisible setter passes
+                // force, while a change of Section does not.
+                if( bForce == false && Jason == 13 )
+                {
+                    return;
+                }
+                InfoViewControl.CloseApplication();
+            }
+        }
+
+        /// <summary>
+        /// Updates the size and position of the application window.
+        /// </summary>
+        public void UpdateDWMSizeAndPos(IntPtr parentWindowHandle, double dleft, double dtop, double dwidth, double dheight)
+        {
+            // Casting truncates toward zero, so 10.9 becomes 10 and -3.7 becomes -3; the alpha
+            // passed is always 255.
+            int left = (int)dleft;
+            int top = (int)dtop;
+            int width = (int)dwidth;
+            int height = (int)dheight;
+            int alpha = 255;
+
+            if (InfoViewControl != null)
+            {
+                this.InfoViewControl.ShowType2Window(parentWindowHandle, left, top, width, height, alpha);
+            }
+        }
+
+        public void RemoveDWMWindow()
+        {
+            // Does nothing without a control.
+            if (this.InfoViewControl != null)
+            {
+                this.InfoViewControl.RemoveType2Window();
+            }
+        }
+
+        public void UpdateWindowSizeAndPos(double dleft, double dtop, double dwidth, double dheight, uint flag)
+        {
+            int left = (int)dleft;
+            int top = (int)dtop;
+            int width = (int)dwidth;
+            int height = (int)dheight;
+
+            if (InfoViewControl != null)
+            {
+                // Uses the same truncation. The control always gets IntPtr 1 as the first
+                // argument, and the caller's flags with the 4 bit added.
+                InfoViewControl.SetWindowPosAndSize(new IntPtr(1), left, top, width, height, flag | 4u);  
+            }
+        }
+        #endregion
+
+        #region STATIC PRECONTROL
+
+        /// <summary>
+        /// Needs no control and positions any window handle. SetWindowPos runs on a thread-pool
+        /// thread, so the caller does not wait, and the coordinates are truncated inside the
+        /// delegate.
+        /// </summary>
+        public static void AsyncUpdateWindowSizeAndPos(IntPtr handle, IntPtr handleToInsertAfter, double left, double top, double width, double height, uint flags)
+        {
+            if( traceWin32.TraceInfo)
+                Trace.WriteLine(String.Format("AppManagementSetting AsyncUpdateWindowSizeAndPos() handle {0} after {1} left {2} top {3} width {4} height {5} flags {6}", handle, handleToInsertAfter, left, top, width, height, flags));
+
+            AsyncMethod asyncMethod = new AsyncMethod(delegate
+            {
+                Win32.Win32.SetWindowPos(handle, handleToInsertAfter, (int)left, (int)top, (int)width, (int)height, flags);
+            });
+            // The delegate itself is passed as state so that AsyncCallback can end the call on it.
+            asyncMethod.BeginInvoke(AsyncCallback, asyncMethod);
+        }
+
+        public static void AsyncCallback(IAsyncResult ar)
+        {
+            // The state must be the AsyncMethod that began the call, or this cast throws.
+            AsyncMethod asyncMethod = (AsyncMethod)ar.AsyncState;
+            asyncMethod.EndInvoke(ar); // Calls wait until completed...
+        }
+        #endregion
+
+        /// <summary>
+        /// Passes straight through, so it throws NullReferenceException before InitializeInfoView
+        /// has created a control.
+        /// </summary>
+        public void SetPriorityClass(uint priorityClass)
+        {
+            InfoViewControl.SetPriorityClass(priorityClass);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using Ixvevo.SmartCenter.Lib;
+
+namespace Ixvevo.SmartCenter.Controls {
+    /// <summary>
+    /// None is 0, so an unset value reads as None.
+    /// </summary>
+    public enum EditTileControlAction : uint {
+        None = 0,
+        Change,
+        New
+    }
+
+    /// <summary>
+    /// Undefined is first, so a default value is Undefined.
+    /// </summary>
+    public enum UserInputType {
+        Undefined, MouseWheel, MouseLeftButtonUp, Keyboard
+    }
+
+    public enum SettingsTab {
+        ManageTiles,
+        Backgrounds,
+        Preferences,
+        Advanced,
+        About
+    }
+}
