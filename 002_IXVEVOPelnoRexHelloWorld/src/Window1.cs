@@ -306,9 +306,9 @@ namespace IXVEVO.PelnoRex.HelloWorld
 
             MessageToListBoxAppNotifications(message);
 
-            // LargeMode gets a second line with the same timestamp; it is inserted at the top
+            // The large view gets a second line with the same timestamp; it is inserted at the top
             // after the first line, so it appears above it.
-            if (e.Notification == AppNotification.LargeMode)
+            if (e.Notification == AppNotification.SmartCenterLargeView)
             {
                 string message2 = String.Format("{0} : LargeMode = {1}, LargeWindow = {2}", timestamp, e.LargeMode, e.LargeWindow);
                 MessageToListBoxAppNotifications(message2);
@@ -347,10 +347,10 @@ namespace IXVEVO.PelnoRex.HelloWorld
         {
             Trace.WriteLine(String.Format("New layout: {0}", SmartCenterSupport.Layout));
 
-            // WideDocked shows only the "Hello World" grid, and every other layout shows the
+            // Small shows only the "Hello World" grid, and every other layout shows the
             // interactive controls; until the first event, the XAML default keeps the interactive
             // grid visible.
-            if (SmartCenterSupport.Layout == LayoutState.WideDocked)
+            if (SmartCenterSupport.Layout == LayoutState.Small)
             {
                 WideInteractiveLayout.Visibility = Visibility.Collapsed;
                 SmallLayout.Visibility = Visibility.Visible;

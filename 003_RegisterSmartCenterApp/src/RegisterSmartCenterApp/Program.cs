@@ -1,5 +1,4 @@
-using ixvevo.SmartCenter.AmsConfig;
-using ixvevo.SmartCenter.Lib;
+using ixvevo.SmartCenter.AppManagement;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -326,6 +326,7 @@ namespace IXVEVO.PelnoRex.Library.SCHelpers
 {
     using System;
     using System.Xml.Serialization;
+    using Ixvevo.PelnoRex.UI.Model.Messages;
     
     /// <summary>
     /// Public fields are written by XmlSerializer as child elements named after the fields.
@@ -344,6 +345,12 @@ namespace IXVEVO.PelnoRex.Library.SCHelpers
         public AlertPriority Priority;
 
         public TsAction Action;
+
+        /// <summary>
+        /// Set by the sender once every value is filled in; it is not written to the file.
+        /// </summary>
+        [XmlIgnore]
+        public bool Valid;
     }
 }
 namespace IXVEVO.PelnoRex.Library.SCHelpers
@@ -478,52 +485,7 @@ namespace IXVEVO.PelnoRex.Library.SCHelpers
 namespace IXVEVO.PelnoRex.Library.SCHelpers
 {
     using System;
-    using System.Collections.Generic;
-    using System.Xml.Serialization;
-
-    [Serializable()]
-    public class TsActions : List<TsAction>
-    {
-    }
-}
-namespace IXVEVO.PelnoRex.Library.SCHelpers
-{
-    using System;
-    using System.Xml.Serialization;
-    
-    /// <summary>
-    /// Serialises as an Action element. Every field except MetaData becomes an attribute, and enum
-    /// values are written by member name.
-    /// </summary>
-    [Serializable()]
-    [XmlRoot("Action")]
-    public class TsAction
-    {
-        [XmlAttribute("Type")]
-        public ActionType Type;
-
-        [XmlAttribute("UserResponse")]
-        public UserResponse Response;
-
-        [XmlAttribute("AppId")]
-        public string AppId;
-
-        [XmlAttribute("PelnoRexTask")]
-        public TsTask Task;
-
-        [XmlAttribute("Context")]
-        public string Context;
-
-        [XmlAttribute("DisplayText")]
-        public string DisplayText;
-
-        [XmlElement("MetaData")]
-        public string MetaData;
-    }
-}
-namespace IXVEVO.PelnoRex.Library.SCHelpers
-{
-    using System;
+    using Ixvevo.PelnoRex.UI.Model.Messages;
 
     public class ActionEventArgs : EventArgs
     {

@@ -105,7 +105,7 @@ namespace IXVEVO.PelnoRex.Library
             "Notification",
             typeof(SCHelpers.AppNotification),
             typeof(SmartCenter),
-            new UIPropertyMetadata(null));
+            new UIPropertyMetadata(SCHelpers.AppNotification.None));
 
         /// <summary>
         /// The private constructor blocks creation without a window. Every public constructor needs
@@ -710,7 +710,7 @@ namespace IXVEVO.PelnoRex.Library
         private void SmartCenter_DictionaryChanged(object sender, SCHelpers.ThemeChangedArgs e)
         {
             // The result is not used afterwards, and the dictionary added is empty.
-            double[] hsl = SCHelpers.ColorUtilities.ToHSL(e.Theme.SecondaryBackgroundColor);
+            SCHelpers.ColorUtilities.HSLColor hsl = SCHelpers.ColorUtilities.ToHSL(e.Theme.SecondaryBackgroundColor);
             ResourceDictionary resourceDictionary = new ResourceDictionary();
             resourceDictionary.BeginInit();
             resourceDictionary.EndInit();

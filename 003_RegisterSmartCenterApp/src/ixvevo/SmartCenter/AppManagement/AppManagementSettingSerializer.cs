@@ -15,7 +15,7 @@ using RegisterSmartCenterApp;
 
 namespace ixvevo.SmartCenter.AppManagement
 {
-    public class AppManagementSettingSerializer
+    public class AppConfigSettingSerializer
     {
         /// <summary>
         /// Built once because creating an XmlSerializer is costly; Serialize and Deserialize share
@@ -33,7 +33,7 @@ namespace ixvevo.SmartCenter.AppManagement
 
         private static string guidlistfile = "AppList.xml";
 
-        static AppManagementSettingSerializer()
+        static AppConfigSettingSerializer()
         {
             _appManagementSettingSerializer = new XmlSerializer(typeof(AppManagementSetting));
 
