@@ -10,6 +10,7 @@ namespace Ixvevo.PelnoRex.UI.Commands
     /// </summary>
     public class LifeCenterCommands
     {
+        public static RoutedUICommand ExitLifeCenter = new RoutedUICommand("Exit Smart Center", "ExitLifeCenter", typeof(LifeCenterCommands));
         public static RoutedUICommand MinimizeLifeCenter = new RoutedUICommand("Minimize Smart Center", "MinimizeLifeCenter", typeof(LifeCenterCommands));
         public static RoutedUICommand SpawnAlert = new RoutedUICommand("Spawn Alert", "SpawnAlert", typeof(LifeCenterCommands));
         public static RoutedUICommand RemoveAlert = new RoutedUICommand("Remove Alert", "RemoveAlert", typeof(LifeCenterCommands));

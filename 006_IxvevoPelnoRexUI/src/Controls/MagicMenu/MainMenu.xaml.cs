@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Ixvevo.PelnoRex.UI.Resource;
 
 using System.Collections.ObjectModel;
 

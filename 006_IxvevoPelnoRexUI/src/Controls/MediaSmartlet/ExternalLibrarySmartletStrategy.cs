@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Ixvevo.PelnoRex.UI;
 using Ixvevo.PelnoRex.UI.Utility;
-using Ixvevo.PelnoRex.UI.Interop;
 using System;
 using System.Reflection;
 using Ixvevo.PelnoRex.UI.Controls.MediaSmartlet;

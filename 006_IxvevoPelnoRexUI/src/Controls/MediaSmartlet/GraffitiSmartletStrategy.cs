@@ -12,7 +12,6 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
     using System.Windows.Media.Imaging;
     using System.Xml.Serialization;
     using Ixvevo.PelnoRex.SmartletShared;
-    using Ixvevo.PelnoRex.UI.Interop;
     using Ixvevo.PelnoRex.UI.Model.Messages;
     using Ixvevo.PelnoRex.UI.Utility;
 
@@ -514,7 +513,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
                 }
             }
             
-            SerSmartletSetting config = new SerSmartletSetting
+            SmartletSetting config = new SmartletSetting
                                  {
                                      AppId = AppGuid,
                                      XamlFile = smartletXamlFileName,

@@ -184,8 +184,8 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
                 // Note that when we're handling the one-mode-fits-all layout, we don't use any layout coefficients to
                 // determine size
                 _draggedTile = new DraggedTile {
-                    Width = 140.0 / Utility.Utility.DpiCoefficient.X,
-                    Height = 140.0 / Utility.Utility.DpiCoefficient.Y
+                    Width = 140.0 / Utility.DpiCoefficient.X,
+                    Height = 140.0 / Utility.DpiCoefficient.Y
                 };
             }
 

@@ -9,7 +9,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
     /// The drop marker is a 31-wide, 140-tall caret. Its 140 height is the base the carousel
     /// divides by when scaling the marker to tile height.
     /// </summary>
-    internal class TouchCarouselDropAdorner : Adorner {
+    public class TouchCarouselDropAdorner : Adorner {
         public TouchCarouselDropAdorner(UIElement adornedElement)
             : base(adornedElement) {
         }

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Ixvevo.PelnoRex.UI.Model.Constant;
 using System.IO;
 using System.Diagnostics;
 using Ixvevo.PelnoRex.UI.Model.Lib;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using Ixvevo.PelnoRex.UI.Model.Lib;
-using Ixvevo.PelnoRex.UI.Model.Constant;
 using System.Xml.Serialization;
 
 namespace Ixvevo.PelnoRex.UI.Model.Messages
@@ -43,11 +42,11 @@ namespace Ixvevo.PelnoRex.UI.Model.Messages
 
             string fullPath;
 
-            foreach (string directory in ApplicationInfo.directories)
+            foreach (string directory in new[] { ixvevo.SmartCenter.Lib.ApplicationInfo.directory })
             {
-                // Each path is LocalApplicationData plus the directory name plus Messages. List
-                // order follows ApplicationInfo.directories, and MessageResponseManager writes
-                // only under the first entry.
+                // Each path is LocalApplicationData plus the directory name plus Messages. The
+                // one directory is the shell's ApplicationInfo.directory, and MessageResponseManager
+                // writes only under the first entry.
                 fullPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) +
                            Path.DirectorySeparatorChar + directory + Path.DirectorySeparatorChar + subdirectory;
                 

@@ -273,7 +273,7 @@ namespace ixvevo.SmartCenter
                     #region restore the large layer
                     if (PART_LifeCenterChrome.LargeViewChrome != null)
                     {
-                        if (PART_LifeCenterChrome.LargeViewChrome.CurrentState == ApplicationChromeState.LargeView)
+                        if (PART_LifeCenterChrome.LargeViewChrome.CurrentState == ApplicationChromeState.Large)
                         {
                             bool isOnScreen = true;
                             SetOnOffScreenAndSendMessage(
@@ -300,7 +300,7 @@ namespace ixvevo.SmartCenter
                     #region hide the large layer
                     if (PART_LifeCenterChrome.LargeViewChrome != null)
                     {
-                        if (PART_LifeCenterChrome.LargeViewChrome.CurrentState == ApplicationChromeState.LargeView)
+                        if (PART_LifeCenterChrome.LargeViewChrome.CurrentState == ApplicationChromeState.Large)
                         {
                             bool isOnScreen = false;
                             SetOnOffScreenAndSendMessage(
@@ -907,7 +907,7 @@ namespace ixvevo.SmartCenter
             ClearFilter();
             _filtered = false;
             PART_LifeCenterChrome.IsInModalView = false;
-            if (UserInterfaceOverridesAndCustomizations.UiMode != UiMode.Basic)
+            if (UserInterfaceOverridesAndCustomizations.UiMode != UiMode.PelnoRexBasic)
             {
                 PART_LifeCenterChrome.AllowMenu = true;
             }
@@ -983,7 +983,7 @@ namespace ixvevo.SmartCenter
                 TouchCarousel.Visibility = Visibility.Visible;
                 AppsHost.Visibility = Visibility.Visible;
                 SmartletHost.Visibility = Visibility.Visible;
-                if (UserInterfaceOverridesAndCustomizations.UiMode != UiMode.Basic)
+                if (UserInterfaceOverridesAndCustomizations.UiMode != UiMode.PelnoRexBasic)
                 {
                     PART_LifeCenterChrome.AllowMenu = true;
                 }
@@ -1100,8 +1100,8 @@ namespace ixvevo.SmartCenter
             this.AddHandler(TouchCarousel.MultiCarouselDraggedItemDroppedEvent,
                 new RoutedEventHandler(OnMultiCarouselDraggedItemDropped));
 
-            if ((UserInterfaceOverridesAndCustomizations.UiMode == UiMode.Classic) ||
-                (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.BasicWithMagnetSupport))
+            if ((UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexPro) ||
+                (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexRx6))
             {
                 InitSmartletMgr();
             }
@@ -1166,11 +1166,11 @@ namespace ixvevo.SmartCenter
                                 new CollectionViewSource() { Source = AmsRuntimeMgr.HostedAppColl };
             _ultimateAappCollectionViewSource.SortDescriptions.Add(
                 new SortDescription("InitialCollectionIndex", ListSortDirection.Ascending));
-            if (UserInterfaceOverridesAndCustomizations.UiMode != UiMode.Basic)
+            if (UserInterfaceOverridesAndCustomizations.UiMode != UiMode.PelnoRexBasic)
             {
                 TouchCarousel.ItemsSource = _ultimateAappCollectionViewSource.View;
             }
-            if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.Basic)
+            if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic)
             {
                 SetupBasicUiModeView(totalItems, itemsPerRow);
             }
@@ -1215,7 +1215,7 @@ namespace ixvevo.SmartCenter
             ResolutionHelper.Instance.SetBinding(ResolutionHelper.WidthCoefficientProperty, mb1);
             ResolutionHelper.Instance.SetBinding(ResolutionHelper.HeightCoefficientProperty, mb2);
 
-            SoundManager.PlaySound(SoundEvent.Open);
+            SoundManager.PlaySound(SoundEvent.Startup);
             // The shell is made topmost only at the end of startup, after all hosting and blocking
             // has been set up.
             Topmost = true;
@@ -1368,7 +1368,7 @@ namespace ixvevo.SmartCenter
             TouchCarouselSingle.ItemsSource = _ultimateAappCollectionViewSource.View;
 
             if (UserInterfaceOverridesAndCustomizations.CarouselRowMode ==
-                  CarouselRowMode.OneRow)
+                  CarouselRowMode.One)
             {
                 SingleCarousel.Visibility = Visibility.Visible;
                 MultiCarousel.Visibility = Visibility.Collapsed;
@@ -1657,10 +1657,10 @@ namespace ixvevo.SmartCenter
             {
                 switch (args.CurrentState)
                 {
-                    case ApplicationChromeState.Closed:
+                    case ApplicationChromeState.Close:
                         // When an app closes out of large view, the remaining apps are shown
                         // again.
-                        if (args.OldState == ApplicationChromeState.LargeView)
+                        if (args.OldState == ApplicationChromeState.Large)
                         {
                             foreach (IHostedApplicationInfo hostedAppInfo in HostedApplicationsRunning)
                             {
@@ -1671,12 +1671,12 @@ namespace ixvevo.SmartCenter
                             }
                         }
                         break;
-                    case ApplicationChromeState.Opened:
+                    case ApplicationChromeState.Minimized:
                         Action action = null;
                         IHostedApplicationInfo changedHostedApp = ((ApplicationChrome)args.OriginalSource).HostedApplicationInfo;
                         // Leaving large view shows the other apps at once. The changed app is
                         // shown after a 50 ms delay.
-                        if (args.OldState == ApplicationChromeState.LargeView)
+                        if (args.OldState == ApplicationChromeState.Large)
                         {
                             foreach (IHostedApplicationInfo hostedAppInfo in HostedApplicationsRunning)
                             {
@@ -1699,8 +1699,8 @@ namespace ixvevo.SmartCenter
 
                         AppNotifyMessages.PostAppInteractiveStateMessage(((ApplicationChrome)args.OriginalSource).HostedApplicationInfo.Handle, AppInteractiveStates.Open);
                         break;
-                    case ApplicationChromeState.HomeView:
-                        if (args.OldState == ApplicationChromeState.LargeView)
+                    case ApplicationChromeState.Wide:
+                        if (args.OldState == ApplicationChromeState.Large)
                         {
                             foreach (IHostedApplicationInfo hostedAppInfo in HostedApplicationsRunning)
                             {
@@ -1718,7 +1718,7 @@ namespace ixvevo.SmartCenter
                         break;
                     // Every other app is hidden, and every running app, the large-view one
                     // included, is told which app is in large view.
-                    case ApplicationChromeState.LargeView:
+                    case ApplicationChromeState.Large:
                         IHostedApplicationInfo largeViewApp = ((ApplicationChrome)args.OriginalSource).HostedApplicationInfo;
                         foreach (IHostedApplicationInfo hostedAppInfo in HostedApplicationsRunning)
                         {
@@ -1767,16 +1767,14 @@ namespace ixvevo.SmartCenter
             {
                 switch (args.ActionType)
                 {
-                    case CanvasItemActionType.Render:
-                        break;
-                    case CanvasItemActionType.BringIntoView:
+                    case CanvasItemActionType.Directive:
                         if ((bool)args.Parameters == true)
                         {
                             break;
                         }
                         else
                         { break; }
-                    case CanvasItemActionType.Invoke:
+                    case CanvasItemActionType.Action:
                         if (args.CanvasItem is SmartletContent)
                         {
                             SmartletContent smartlet = args.CanvasItem as SmartletContent;
@@ -1798,7 +1796,7 @@ namespace ixvevo.SmartCenter
                             }
                         }
                         break;
-                    case CanvasItemActionType.Close:
+                    case CanvasItemActionType.Remove:
                         HostedApplicationInfo hostedApplicationInfo = args.CanvasItem as HostedApplicationInfo;
                         if (hostedApplicationInfo != null)
                         {
@@ -1821,7 +1819,7 @@ namespace ixvevo.SmartCenter
         {
             switch (request)
             {
-                case CanvasItemActionType.BringIntoView:
+                case CanvasItemActionType.RequestActivate:
                     // The flag is true once layout is updated. Only then does the container have a
                     // width for centering.
                     if ((bool)args)// Layout updated
@@ -1889,8 +1887,8 @@ namespace ixvevo.SmartCenter
                             Trace.WriteLine(hostedAppInfo.Caption + " :" + hostedAppInfo.State);
                         }
                         //transtion window:
-                        if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.Basic ||
-                            UserInterfaceOverridesAndCustomizations.UiMode == UiMode.BasicWithMagnetSupport)
+                        if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic ||
+                            UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexRx6)
                         {
                             // avoid conflicts: some apps open many windows on startup
                             if (transitionWindow == null ||
@@ -1907,8 +1905,8 @@ namespace ixvevo.SmartCenter
                                 }
                                 AddToHostedApplicationsRunning(hostedAppInfo);
 
-                                if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.Basic ||
-                                    UserInterfaceOverridesAndCustomizations.UiMode == UiMode.BasicWithMagnetSupport)
+                                if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic ||
+                                    UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexRx6)
                                 {
                                     hostedAppInfo.IsHidden = true;
                                     transitionWindow.Show();
@@ -1926,7 +1924,7 @@ namespace ixvevo.SmartCenter
                                 // In plain Basic mode an app that starts hidden gets no tile. In
                                 // BasicWithMagnetSupport it still does.
                                 if (hostedAppInfo.State == HostedAppInfoState.CreatedHidden &&
-                                    UserInterfaceOverridesAndCustomizations.UiMode == UiMode.Basic)
+                                    UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic)
                                 {
                                     return;
                                 }
@@ -1946,8 +1944,8 @@ namespace ixvevo.SmartCenter
                                     hostedAppInfo.IsRunning = false;
                                     RemoveFromHostedApplicationsRunning(hostedAppInfo);
                                 }
-                                if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.Basic ||
-                                    UserInterfaceOverridesAndCustomizations.UiMode == UiMode.BasicWithMagnetSupport)
+                                if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic ||
+                                    UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexRx6)
                                 {
                                     transitionWindow.FadeIn();
                                 }
@@ -1961,8 +1959,8 @@ namespace ixvevo.SmartCenter
                                 SetWindowOwner(hostedAppInfo.Handle, this._windowHandle);
                                 AppNotifyMessages.PostAppAttachedMessage(hostedAppInfo.Handle);
                                 hostedAppInfo.PrepareToRestore();
-                                if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.Basic ||
-                                    UserInterfaceOverridesAndCustomizations.UiMode == UiMode.BasicWithMagnetSupport)
+                                if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic ||
+                                    UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexRx6)
                                 {
                                     transitionWindow.FadeIn();
                                     // The short delay lets the transition fade start before the
@@ -2216,11 +2214,11 @@ namespace ixvevo.SmartCenter
             QuickLaunchControl.Visibility = Visibility.Collapsed;
             // Only Basic mode uses the single and multi carousels, so only there does hiding
             // restore the one that matches the row mode.
-            if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.Basic)
+            if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic)
             {
             
                 if (UserInterfaceOverridesAndCustomizations.CarouselRowMode ==
-                      CarouselRowMode.OneRow)
+                      CarouselRowMode.One)
                 {
                     SingleCarousel.Visibility = Visibility.Visible;
                 }
@@ -2244,14 +2242,14 @@ namespace ixvevo.SmartCenter
         {
             this.MultiCarousel.Visibility = Visibility.Collapsed;
             this.SingleCarousel.Visibility = Visibility.Visible;
-            UserInterfaceOverridesAndCustomizations.CarouselRowMode = CarouselRowMode.OneRow;
+            UserInterfaceOverridesAndCustomizations.CarouselRowMode = CarouselRowMode.One;
         }
 
         private void BasicThreeRow_Show_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             this.MultiCarousel.Visibility = Visibility.Visible;
             this.SingleCarousel.Visibility = Visibility.Collapsed;
-            UserInterfaceOverridesAndCustomizations.CarouselRowMode = CarouselRowMode.ThreeRows;
+            UserInterfaceOverridesAndCustomizations.CarouselRowMode = CarouselRowMode.Three;
         }
 
         bool _personalizeContainerShown = false;
@@ -2309,7 +2307,7 @@ namespace ixvevo.SmartCenter
 
             _personalizeContainerShown = false;
             PART_LifeCenterChrome.IsInModalView = false;
-            if (UserInterfaceOverridesAndCustomizations.UiMode != UiMode.Basic)
+            if (UserInterfaceOverridesAndCustomizations.UiMode != UiMode.PelnoRexBasic)
             {
                 PART_LifeCenterChrome.AllowMenu = true;
             }
@@ -2320,7 +2318,7 @@ namespace ixvevo.SmartCenter
         {
             // Basic mode has both the single carousel and the middle row, so both get the
             // position.
-            if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.Basic)
+            if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic)
             {
                 TouchCarouselSingle.SetTilePosition(ams, false);
                 TouchCarouselMiddle.SetTilePosition(ams, true);
@@ -2618,7 +2616,7 @@ namespace ixvevo.SmartCenter
             // smartlets raise neither.
             if (_allStartupSmartletsLoaded)
             {
-                SoundManager.PlaySound(SoundEvent.AddSmartlet);
+                SoundManager.PlaySound(SoundEvent.NewContent);
             }
             if (_allStartupSmartletsLoaded &&
                 Properties.Settings.Default.SmartletAlertsEnabled)

@@ -1,0 +1,12 @@
+namespace Ixvevo.PelnoRex.UI.Controls
+{
+    /// <summary>
+    /// The direction in which an ImageRectangle stretches its image.
+    /// </summary>
+    public enum FillDirection
+    {
+        None,
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,4 @@
+namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel
+{
+    public delegate void CarouselTileClickedEventHandler(object sender, CarouselTileClickedEventArgs args);
+}
