@@ -7,8 +7,8 @@ using System.Windows.Input;
 using ixvevo.SmartCenter;
 using ixvevo.SmartCenter.AmsConfig;
 using ixvevo.SmartCenter.AmsRuntime;
-using Ixvevo.SmartCenter.Controls;
-using Ixvevo.SmartCenter.Lib;
+using ixvevo.SmartCenter.Controls;
+using ixvevo.SmartCenter.Lib;
 using ixvevo.SmartCenter.Lib;
 using System.Linq;
 using System.Collections.ObjectModel;
@@ -16,7 +16,7 @@ using System.Windows.Media;
 using System.Security;
 
 
-namespace Ixvevo.SmartCenter
+namespace ixvevo.SmartCenter
 {
     public partial class CreateWebsiteControl : UserControl
     {
@@ -338,4 +338,4 @@ namespace Ixvevo.SmartCenter
 
     }//end of class CreateWebsiteControl
 
-}//end of namespace Ixvevo.SmartCenter
+}//end of namespace ixvevo.SmartCenter

@@ -3,11 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.ComponentModel;
-using Ixvevo.SmartCenter.Controls;
-using Ixvevo.SmartCenter.Lib;
+using ixvevo.SmartCenter.Controls;
+using ixvevo.SmartCenter.Lib;
 
 
-namespace Ixvevo.SmartCenter
+namespace ixvevo.SmartCenter
 {
     public partial class DeleteConfirmation : UserControl
     {        
@@ -213,4 +213,4 @@ namespace Ixvevo.SmartCenter
 
     }//end of class DeleteConfirmation
 
-}//end of namespace Ixvevo.SmartCenter
+}//end of namespace ixvevo.SmartCenter

@@ -6,10 +6,10 @@ using System.Windows.Input;
 using ixvevo.SmartCenter;
 using ixvevo.SmartCenter.AmsConfig;
 using ixvevo.SmartCenter.AmsRuntime;
-using Ixvevo.SmartCenter.Controls;
+using ixvevo.SmartCenter.Controls;
 
 
-namespace Ixvevo.SmartCenter
+namespace ixvevo.SmartCenter
 {
     public partial class RestoreDeletedAppControl : UserControl
     {
@@ -170,4 +170,4 @@ namespace Ixvevo.SmartCenter
         }
 
     }//end of class RestoreDeletedAppControl
-}//end of namespace Ixvevo.SmartCenter
+}//end of namespace ixvevo.SmartCenter

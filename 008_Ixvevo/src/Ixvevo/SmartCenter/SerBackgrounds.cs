@@ -10,7 +10,7 @@ using System.Windows.Media.Imaging;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using ixvevo.SmartCenter;
-using Ixvevo.SmartCenter.Controls;
+using ixvevo.SmartCenter.Controls;
 
 namespace ixvevo.SmartCenter
 {

@@ -8,7 +8,7 @@ using Ixvevo.PelnoRex.UI.Model;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using ixvevo.SmartCenter;
-using Ixvevo.SmartCenter.Controls;
+using ixvevo.SmartCenter.Controls;
 
 namespace ixvevo.SmartCenter
 {

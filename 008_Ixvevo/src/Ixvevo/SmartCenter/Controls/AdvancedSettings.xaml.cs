@@ -1,4 +1,4 @@
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     using ixvevo.SmartCenter.Properties;
     using ixvevo.SmartCenter;

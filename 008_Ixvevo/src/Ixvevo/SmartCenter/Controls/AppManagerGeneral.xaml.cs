@@ -1,4 +1,4 @@
-namespace Ixvevo.SmartCenter.Controls {
+namespace ixvevo.SmartCenter.Controls {
     using System;
     using System.Windows;
     using System.Windows.Controls;

@@ -3,7 +3,7 @@ using System.IO;
 
 
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     class BackgroundInfo
     {
@@ -54,4 +54,4 @@ namespace Ixvevo.SmartCenter.Controls
         }
 
     }//end class BackgroundInfo
-}//end namespace Ixvevo.SmartCenter.Controls
+}//end namespace ixvevo.SmartCenter.Controls

@@ -8,9 +8,9 @@ using System.Windows.Media.Imaging;
 using System.Xml.Schema;
 using Microsoft.Win32;
 using System.Windows.Media.Animation;
-using Ixvevo.SmartCenter.Library.SCHelpers;
+using ixvevo.SmartCenter.Library.SCHelpers;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {    
     /// <summary>
     /// Interaction logic for ColorPicker.xaml
@@ -147,7 +147,7 @@ namespace Ixvevo.SmartCenter.Controls
                     int lineHeight = i * (height * 4);
                     for (int j = 0; j < height; j++)
                     {
-                        Color clr = Ixvevo.SmartCenter.Library.SCHelpers.ColorUtilities.FromHSL(ColorUtilities.HSLColor.FromAhsl(255, (Byte)j, (Byte)(255 - i), lightness));
+                        Color clr = ixvevo.SmartCenter.Library.SCHelpers.ColorUtilities.FromHSL(ColorUtilities.HSLColor.FromAhsl(255, (Byte)j, (Byte)(255 - i), lightness));
                         int stride = j * 4 + lineHeight;
                         pixels[stride] = clr.B;
                         pixels[stride + 1] = clr.G;

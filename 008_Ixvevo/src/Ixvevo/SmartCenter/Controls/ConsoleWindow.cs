@@ -3,7 +3,7 @@ using System.Windows;
 using Ixvevo.PelnoRex.UI;
 using Ixvevo.PelnoRex.UI.Controls;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     public class ConsoleWindow : SmartletContent
     {

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Reflection;
 
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     /// <summary>
     /// Forwards every write to the writer it replaces, then mirrors the same text with a caller

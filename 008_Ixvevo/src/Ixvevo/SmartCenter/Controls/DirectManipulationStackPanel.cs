@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     /// <summary>
     /// Stacks children in uniform slots along Orientation and shifts them by LocationOffset. The

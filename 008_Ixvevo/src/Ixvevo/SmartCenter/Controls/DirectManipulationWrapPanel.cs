@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     /// <summary>
     /// Lays children out in equal cells, each as wide as the widest and as tall as the tallest

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     /// <summary>
     /// Selection args that also record which kind of user input caused the change.

@@ -6,7 +6,7 @@ using System.IO;
 using System.Windows.Input;
 using Ixvevo.PelnoRex.UI.Model.Lib;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     /// <summary>
     /// Interaction logic for EditTileControl.xaml

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Data;
 using System.Globalization;
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     public class FillSliderValueToGradientStopConverter : IMultiValueConverter
     {

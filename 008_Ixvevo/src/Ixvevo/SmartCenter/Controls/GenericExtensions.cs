@@ -1,7 +1,7 @@
 using System.Windows;
-using Ixvevo.SmartCenter.Lib;
+using ixvevo.SmartCenter.Lib;
 
-namespace Ixvevo.SmartCenter.Controls {
+namespace ixvevo.SmartCenter.Controls {
     /// <summary>
     /// None is 0, so an unset value reads as None.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace Ixvevo.SmartCenter.Controls {
+namespace ixvevo.SmartCenter.Controls {
     /// <summary>
     /// Scroll contract for panels; internal, so only this assembly implements it.
     /// </summary>

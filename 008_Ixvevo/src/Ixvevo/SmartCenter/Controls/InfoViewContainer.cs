@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ixvevo.SmartCenter;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     /// <summary>
     /// Carousel tile host. Tilt, type, placement, hints and launch state are dependency properties;

@@ -8,11 +8,8 @@ using System.Windows.Controls;
 
 namespace ixvevo.SmartCenter.Controls
 {
-    public class InsertionHint : Control
+    public partial class InsertionHint : Control
     {
-        public static readonly DependencyProperty InUseProperty =
-            DependencyProperty.Register("InUse", typeof(bool), typeof(InsertionHint), new FrameworkPropertyMetadata(false));
-
         #region static
         /// <summary>
         /// This represents a boolean value indicating whether or not we should be listed/highlighted to represent our slot being selectable

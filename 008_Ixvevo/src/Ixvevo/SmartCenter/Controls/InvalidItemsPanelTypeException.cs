@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     public class InvalidItemsPanelTypeException : Exception
     {

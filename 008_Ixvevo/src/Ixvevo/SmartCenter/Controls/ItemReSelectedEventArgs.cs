@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     #region ItemReSelectedEventArgs clases
 

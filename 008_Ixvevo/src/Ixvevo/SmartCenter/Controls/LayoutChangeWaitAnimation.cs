@@ -115,7 +115,7 @@ namespace ixvevo.SmartCenter.Controls
             Opacity = 0.0;
             CompositionTarget_RenderingHandler = CompositionTarget_Rendering;
             InitializeComponent();
-            BackingImageUri = new Uri("pack://application:,,/Resources/Images/LoadWait/_BG.png", UriKind.RelativeOrAbsolute);
+            BackingImageUri = new Uri("pack://application:,,,/Resources/Images/LoadWait/_BG.png", UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace ixvevo.SmartCenter.Controls
                     zeros = "0" + _currentImage;
                 }
                 // Give the image a URI for the image at this step
-                CurrentImageUri = new Uri("pack://application:,,/Resources/Images/LoadWait/waiting_animation20" + zeros + ".png", UriKind.RelativeOrAbsolute);
+                CurrentImageUri = new Uri("pack://application:,,,/Resources/Images/LoadWait/waiting_animation20" + zeros + ".png", UriKind.RelativeOrAbsolute);
                 // If we're up to the last image available
                 if (_currentImage >= TOTAL_IMAGES)
                 {

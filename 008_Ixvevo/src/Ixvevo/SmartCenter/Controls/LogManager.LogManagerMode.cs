@@ -1,4 +1,4 @@
-namespace Ixvevo.SmartCenter.Controls {
+namespace ixvevo.SmartCenter.Controls {
     /// <summary>
     /// Debug is the only member, so it is also the default value.
     /// </summary>

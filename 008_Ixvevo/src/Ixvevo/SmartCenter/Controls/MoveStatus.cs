@@ -1,4 +1,4 @@
-namespace Ixvevo.SmartCenter.Controls {
+namespace ixvevo.SmartCenter.Controls {
         /// <summary>
         /// Up is 0 and is the default value; BadMove follows the four directions.
         /// </summary>

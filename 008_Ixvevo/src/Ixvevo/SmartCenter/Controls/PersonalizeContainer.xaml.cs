@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Ixvevo.PelnoRex.UI.Model.Lib;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     public partial class PersonalizeContainer : UserControl
     {

@@ -9,13 +9,13 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using Ixvevo.SmartCenter;
-using Ixvevo.SmartCenter.AmsConfig;
-using Ixvevo.SmartCenter.AmsRuntime;
-using Ixvevo.SmartCenter.Properties;
+using ixvevo.SmartCenter;
+using ixvevo.SmartCenter.AmsConfig;
+using ixvevo.SmartCenter.AmsRuntime;
+using ixvevo.SmartCenter.Properties;
 using Microsoft.Win32;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     /// <summary>
     /// Interaction logic for PersonalizeUiControl.xaml
@@ -400,7 +400,7 @@ namespace Ixvevo.SmartCenter.Controls
             EditTileControl.CurrentHostedAppInfo = hostedAppInfo;
 
             Visibility buttonChangeVisibility = Visibility.Hidden;
-            if ( (ams.AmsType == Ixvevo.SmartCenter.AmsConfig.AppType.Web) && ams.UserEditable )
+            if ( (ams.AmsType == ixvevo.SmartCenter.AmsConfig.AppType.Web) && ams.UserEditable )
             {
                 buttonChangeVisibility = Visibility.Visible;
             }
@@ -505,7 +505,7 @@ namespace Ixvevo.SmartCenter.Controls
 		    RectangleCover.Visibility = Visibility.Visible;
 		    EditTileControl.Action = EditTileControlAction.Change;
 		    EditTileControl.Visibility = Visibility.Visible;
-		    if (_amsForEdit.AmsType == Ixvevo.SmartCenter.AmsConfig.AppType.Web)
+		    if (_amsForEdit.AmsType == ixvevo.SmartCenter.AmsConfig.AppType.Web)
 		    {
 			    // Only the "chromeless " token, with its trailing space, is removed from the
 			    // parameters the editor shows.

@@ -9,7 +9,7 @@ using Ixvevo.PelnoRex.UI;
 using Microsoft.Win32;
 using System.Windows.Threading;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
     /// <summary>
     /// TileDetailControl.xaml

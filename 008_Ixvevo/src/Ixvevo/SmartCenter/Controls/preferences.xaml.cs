@@ -4,7 +4,7 @@ using ixvevo.SmartCenter.Properties;
 using System.Windows.Controls.Primitives;
 using Ixvevo.PelnoRex.UI;
 
-namespace Ixvevo.SmartCenter.Controls
+namespace ixvevo.SmartCenter.Controls
 {
 	/// <summary>
 	/// Interaction logic for Preferences.xaml

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixvevo.SmartCenter.Lib
+namespace ixvevo.SmartCenter.Lib
 {
     public class SessionEventArgs : EventArgs
     {

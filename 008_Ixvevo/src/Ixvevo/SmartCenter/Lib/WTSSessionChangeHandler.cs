@@ -1,4 +1,4 @@
-namespace Ixvevo.SmartCenter.Lib
+namespace ixvevo.SmartCenter.Lib
 {
     using System;
     using System.Diagnostics;

@@ -1,63 +1,11 @@
-namespace Ixvevo.SmartCenter.Lib
+namespace ixvevo.SmartCenter.Lib
 {
     using System;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    public class WrapIShellInterfaces
+    public partial class WrapIShellInterfaces
     {
-        [DllImport("shell32", CharSet = CharSet.Auto)]
-        public static extern int SHGetDesktopFolder(out IShellFolder ppshf);
-
-        [DllImport("shlwapi.dll", CharSet = CharSet.None, ExactSpelling = false)]
-        public static extern int StrRetToBSTR(ref STRRET pstr, IntPtr pidl, [MarshalAs(UnmanagedType.BStr)] out string pbstr);
-
-        /// <summary>
-        /// The GUID selects the shell's item enumerator interface. With PreserveSig every method
-        /// returns its HRESULT as a uint instead of throwing, so callers must check it.
-        /// </summary>
-        [Guid("000214F2-0000-0000-C000-000000000046"), ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-        public interface IEnumIDList
-        {
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint Next(uint celt, out IntPtr rgelt, out IntPtr pceltFetched);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint Skip(uint celt);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint Reset();
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint Clone(out IEnumIDList ppenum);
-        }
-
-        /// <summary>
-        /// Members must stay in this order because COM calls them by vtable slot. Reordering or
-        /// removing one makes every later call reach the wrong method.
-        /// </summary>
-        [Guid("000214E6-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), ComImport]
-        public interface IShellFolder
-        {
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint ParseDisplayName(IntPtr hwnd, IntPtr pbc, [MarshalAs(UnmanagedType.LPWStr), In] string pszDisplayName, out uint pchEaten, out IntPtr ppidl, ref uint pdwAttributes);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint EnumObjects(IntPtr hwnd, SHCONTF grfFlags, out IEnumIDList ppenumIDList);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint BindToObject(IntPtr pidl, IntPtr pbc, [In] ref Guid riid, out IntPtr ppv);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint BindToStorage(IntPtr pidl, IntPtr pbc, [In] ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out object ppv);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            int CompareIDs(int lParam, IntPtr pidl1, IntPtr pidl2);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint CreateViewObject(IntPtr hwndOwner, [In] ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out object ppv);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint GetAttributesOf(int cidl, [MarshalAs(UnmanagedType.LPArray), In] IntPtr[] apidl, [MarshalAs(UnmanagedType.LPArray)] SFGAOF[] rgfInOut);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint GetUIObjectOf(IntPtr hwndOwner, int cidl, [MarshalAs(UnmanagedType.LPArray), In] IntPtr[] apidl, [In] ref Guid riid, IntPtr rgfReserved, [MarshalAs(UnmanagedType.Interface)] out object ppv);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint GetDisplayNameOf(IntPtr pidl, SHGNO uFlags, out STRRET pName);
-            [MethodImpl(MethodImplOptions.PreserveSig)]
-            uint SetNameOf(IntPtr hwnd, IntPtr pidl, [MarshalAs(UnmanagedType.LPWStr), In] string pszName, SHGNO uFlags, out IntPtr ppidlOut);
-        }
-
         [Flags]
         public enum SFGAOF : uint
         {

@@ -1,4 +1,4 @@
-namespace Ixvevo.SmartCenter.WindowManagement {
+namespace ixvevo.SmartCenter.WindowManagement {
     /// <summary>
     /// Field order x, y matches the native POINT passed by reference.
     /// </summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Ixvevo.SmartCenter.Lib;
+using ixvevo.SmartCenter.Lib;
 
 namespace ixvevo.SmartCenter.Lib.Platform {
     /// <summary>
