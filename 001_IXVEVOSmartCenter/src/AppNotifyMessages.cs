@@ -10,7 +10,7 @@ namespace ixvevo.SmartCenter
     /// Registers the shell's window messages once, at type initialization, and posts them
     /// asynchronously to hosted application windows.
     /// </summary>
-    public static class AppNotifyMessages
+    public static partial class AppNotifyMessages
     {
         #region Debug Section
 

@@ -70,7 +70,7 @@ namespace ixvevo.SmartCenter.AmsConfig
             }
             // The update list is deleted too, so on the next run every update file counts as
             // unused and is read again.
-            ACSUpdateListSerializer.DeleteACSUpdateListFile();
+            AMSUpdateListSerializer.DeleteAMSUpdateListFile();
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace ixvevo.SmartCenter.AmsConfig
                     }
                 }
             }
-            ACSUpdateListSerializer.DeleteACSUpdateListFile();
+            AMSUpdateListSerializer.DeleteAMSUpdateListFile();
         }
 
         /// <summary>

@@ -15,8 +15,8 @@ namespace ixvevo.SmartCenter.AmsConfig
     public class AppConfigDefaultAndUpdateManager
     {
         public SmartCenterSettings AppStoreSettings { get; set; }
-        private ACSUpdateList _acsUpdateList;
-        public ACSUpdateList AcsUpdateList
+        private AMSUpdateList _acsUpdateList;
+        public AMSUpdateList AcsUpdateList
         {
             get { return _acsUpdateList; }
             set { _acsUpdateList = value; }
@@ -40,10 +40,10 @@ namespace ixvevo.SmartCenter.AmsConfig
         {
             if (traceApp.TraceInfo) Trace.WriteLine("->CreateDefaultAppSettings()");
 
-            AcsUpdateList = ACSUpdateListSerializer.Deserialize();
+            AcsUpdateList = AMSUpdateListSerializer.Deserialize();
             if (AcsUpdateList == null)
             {
-                AcsUpdateList = new ACSUpdateList();
+                AcsUpdateList = new AMSUpdateList();
             }
 
             // An empty bottom collection is taken as a first run, so default files are read as
@@ -60,7 +60,7 @@ namespace ixvevo.SmartCenter.AmsConfig
                 }
             }
 
-            ACSUpdateListSerializer.Serialize(AcsUpdateList);
+            AMSUpdateListSerializer.Serialize(AcsUpdateList);
             if (traceApp.TraceInfo) Trace.WriteLine("<-CreateDefaultAppSettings()");
         }
 

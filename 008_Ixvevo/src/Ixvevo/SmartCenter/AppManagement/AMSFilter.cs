@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace ixvevo.SmartCenter.AppManagement
+namespace ixvevo.SmartCenter.AmsConfig
 {
     [Serializable]
     //A class to help list apps applicable to selected Country, Memory, and Language

@@ -12,7 +12,7 @@ using System.IO;
 using System.Windows;
 using ixvevo.SmartCenter.Lib;
 
-namespace ixvevo.SmartCenter.AppManagement
+namespace ixvevo.SmartCenter.AmsConfig
 {
     /// <summary>
     /// The Serializable attribute affects only binary serialization; XmlSerializer does not need

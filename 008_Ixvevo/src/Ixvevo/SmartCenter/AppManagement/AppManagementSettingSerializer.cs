@@ -13,9 +13,9 @@ using System.Collections.Generic;
 using System.Windows;
 using ixvevo.SmartCenter.Lib;
 
-namespace ixvevo.SmartCenter.AppManagement
+namespace ixvevo.SmartCenter.AmsConfig
 {
-    public class AppManagementSettingSerializer
+    public class AppConfigSettingSerializer
     {
         /// <summary>
         /// The serializer is built once and reused, because constructing an XmlSerializer generates
@@ -31,7 +31,7 @@ namespace ixvevo.SmartCenter.AppManagement
         /// the update list.
         /// </summary>
         private static string guidlistfile = "AppList.xml";
-        static AppManagementSettingSerializer()
+        static AppConfigSettingSerializer()
         {
             string privateData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             privateData = System.IO.Path.Combine(privateData, ApplicationInfo.directory);

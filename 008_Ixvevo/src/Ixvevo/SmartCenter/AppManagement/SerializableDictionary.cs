@@ -8,7 +8,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 
-namespace ixvevo.SmartCenter.AppManagement
+namespace ixvevo.SmartCenter.AmsConfig
 {
 	// Implement a seralizable Dictionary
 	[Serializable]

@@ -18,15 +18,13 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Xml.Serialization;
-using ixvevo.SmartCenter.InfoViews;
-using ixvevo.SmartCenter.Logging;
 
-namespace ixvevo.SmartCenter.AppManagement
+namespace ixvevo.SmartCenter.AmsConfig
 {
   /// <summary>
   /// The SmartCenter settings object
   /// </summary>
-  public class SmartCenterSettings : ApplicationSettingsBase
+  public partial class SmartCenterSettings : ApplicationSettingsBase
   {
     /// <summary>
     /// Trace Switch Config
@@ -138,6 +136,54 @@ namespace ixvevo.SmartCenter.AppManagement
     }
 
     /// <summary>
+    /// Gets or sets the background picture's transform
+    /// </summary>
+    [UserScopedSetting]
+    public string BackgroundPictureTransform
+    {
+      get
+      {
+        return (string)this["BackgroundPictureTransform"];
+      }
+      set
+      {
+        this["BackgroundPictureTransform"] = value;
+      }
+    }
+
+    /// <summary>
+    /// Gets or sets the name of the parallax background
+    /// </summary>
+    [UserScopedSetting]
+    public string ParallaxBackgroundName
+    {
+      get
+      {
+        return (string)this["ParallaxBackgroundName"];
+      }
+      set
+      {
+        this["ParallaxBackgroundName"] = value;
+      }
+    }
+
+    /// <summary>
+    /// Gets or sets the background collection file
+    /// </summary>
+    [UserScopedSetting]
+    public string BackgroundCollectionFile
+    {
+      get
+      {
+        return (string)this["BackgroundCollectionFile"];
+      }
+      set
+      {
+        this["BackgroundCollectionFile"] = value;
+      }
+    }
+
+    /// <summary>
     /// Gets or sets the Last used language / country
     /// </summary>
     [UserScopedSetting]
@@ -209,28 +255,6 @@ namespace ixvevo.SmartCenter.AppManagement
         // instead of passing the error on.
         DeleteConfig(e);
       }
-    }
-
-    /// <summary>
-    /// A little method to actively test out the use of a local config that has to be overridden by e.g. the installer.
-    /// </summary>
-    public static void TestConfigFile()
-    {
-      // The delegate is built and run at once, so the effect is that of a direct try/catch.
-      SmartCenterApp.MethodNoParameters executor = () =>
-      {
-        try
-        {
-          // Opening the configuration parses the per-user file and throws if the file is
-          // malformed. The returned object itself is discarded.
-          ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
-        }
-        catch (Exception e)
-        {
-          DeleteConfig(e);
-        }
-      };
-      executor();
     }
 
     /// <summary>

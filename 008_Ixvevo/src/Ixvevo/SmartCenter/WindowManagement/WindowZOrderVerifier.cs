@@ -4,7 +4,10 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 
-namespace Ixvevo.SmartCenter.WindowManagement {
+namespace ixvevo.SmartCenter.WindowManagement {
+    // Win32 alone would name the namespace ixvevo.SmartCenter.Win32; this alias names its class.
+    using Win32 = ixvevo.SmartCenter.Win32.Win32;
+
     /// <summary>
     /// Keeps a hosted app's window full screen and above the SmartCenter window, re-checking the
     /// stacking order on a timer a few times.
