@@ -267,7 +267,7 @@ namespace ixvevo.SmartCenter.AmsRuntime
                 {
                     return InfoViewControl.Ams.CarouselAppGroup;
                 }
-                return MultiCarouselGroup.Mid;
+                return MultiCarouselGroup.Middle;
             }
             set
             {

@@ -542,7 +542,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
                             // A carousel with any other name leaves CarouselAppGroup unchanged.
                             switch (this.Name) {
                                 case "TouchCarouselTop":
-                                    sourceInfo.CarouselAppGroup = MultiCarouselGroup.Top;
+                                    sourceInfo.CarouselAppGroup = MultiCarouselGroup.TopMulti;
                                     break;
 
                                 case "TouchCarouselMiddle":
