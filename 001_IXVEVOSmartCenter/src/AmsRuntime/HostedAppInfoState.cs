@@ -9,14 +9,16 @@ namespace ixvevo.SmartCenter.AmsRuntime
         NotRunning,
         Init,
         Starting,
-        StateLoading,
         NewSplash,
         OldSplash,
         CreatedHidden,
-        InfoViewReady,
         Running,
         ForceClosing,
         Stopped,
-        Closed
+        // The window's state handler reads the states the process code sets under these names:
+        // loading once the launch starts, ready once the main window is found, closed on exit.
+        StateLoading = Starting,
+        InfoViewReady = Running,
+        Closed = NotRunning
     }
 }

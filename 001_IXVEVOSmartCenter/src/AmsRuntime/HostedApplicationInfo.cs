@@ -581,8 +581,8 @@ namespace ixvevo.SmartCenter.AmsRuntime
 
         protected void NotifyActionRequest(CanvasItemActionType requestType, Object args = null)
         {
-            if (OnCanvasItemActionRequest != null)
-                OnCanvasItemActionRequest(this as ICanvasItem, requestType, args);
+            if (CanvasItemActionRequest != null)
+                CanvasItemActionRequest(this as ICanvasItem, requestType, args);
         }
 
         /// <summary>
