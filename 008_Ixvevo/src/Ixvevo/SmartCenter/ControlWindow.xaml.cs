@@ -26,16 +26,16 @@ using Ixvevo.PelnoRex.UI.Controls.TouchCarousel;
 using Ixvevo.PelnoRex.UI.Model;
 using Ixvevo.PelnoRex.UI.Model.Messages;
 using Ixvevo.PelnoRex.UI.Utility;
-using Ixvevo.SmartCenter.Controls;
-using Ixvevo.SmartCenter.Lib;
 using ixvevo.SmartCenter.AmsConfig;
 using ixvevo.SmartCenter.AmsRuntime;
 using ixvevo.SmartCenter.Controls;
+using ixvevo.SmartCenter.Controls.PixelShader;
 using ixvevo.SmartCenter.Lib;
 using ixvevo.SmartCenter.Win32;
 using IXVEVO.PelnoRex.Library.SCHelpers;
 using Microsoft.Win32;
 using Screen = System.Windows.Forms.Screen;
+using SmartletShared = Ixvevo.PelnoRex.SmartletShared;
 
 namespace ixvevo.SmartCenter
 {
@@ -224,7 +224,7 @@ namespace ixvevo.SmartCenter
         {
         }
 
-        private void ControlWindow_TouchMove(object sender, TouchEventArgs e)
+        private void ControlWindow_TouchMove(object sender, System.Windows.Input.TouchEventArgs e)
         {
         }
 
@@ -251,7 +251,7 @@ namespace ixvevo.SmartCenter
                         {
                             ((HostedApplicationInfo)hostedAppInfo).PrepareToRestore();
                             //first, to tell the applications, we are going to restore them.
-                            AppNotifyMessages.PostTsMinimizedStateMessage(hostedAppInfo.Handle, TsMinimizeStates.Restored);
+                            AppNotifyMessages.PostTsMinimizedStateMessage(hostedAppInfo.Handle, TsMinimizeStates.Normal);
                             // then move applications onscreen
                             var onCanvas = true;
                             SetOnOffScreenAndSendMessage((HostedApplicationInfo)hostedAppInfo, onCanvas);

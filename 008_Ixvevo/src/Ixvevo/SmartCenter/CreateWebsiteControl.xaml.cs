@@ -259,7 +259,7 @@ namespace ixvevo.SmartCenter
 
                 _controlWindowDataContext.SetTilePosition(ams);
 
-                var IETempAppPath = FolderPathHelper.GetSpecialFolderPath(FolderPathHelper.FolderId.ProgramFiles) + "\\MellaDor\\PelnoRex\\Browser\\Browser.exe";
+                var IETempAppPath = FolderPathHelper.GetSpecialFolderPath(FolderPathHelper.FolderId.PROGRAM_FILES) + "\\MellaDor\\PelnoRex\\Browser\\Browser.exe";
                 // AppPath is set only when that browser executable exists under Program Files;
                 // otherwise it keeps its default.
                 if (File.Exists(IETempAppPath))

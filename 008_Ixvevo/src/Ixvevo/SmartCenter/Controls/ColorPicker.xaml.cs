@@ -8,7 +8,7 @@ using System.Windows.Media.Imaging;
 using System.Xml.Schema;
 using Microsoft.Win32;
 using System.Windows.Media.Animation;
-using ixvevo.SmartCenter.Library.SCHelpers;
+using ixvevo.SmartCenter.Lib;
 
 namespace ixvevo.SmartCenter.Controls
 {    
@@ -147,7 +147,7 @@ namespace ixvevo.SmartCenter.Controls
                     int lineHeight = i * (height * 4);
                     for (int j = 0; j < height; j++)
                     {
-                        Color clr = ixvevo.SmartCenter.Library.SCHelpers.ColorUtilities.FromHSL(ColorUtilities.HSLColor.FromAhsl(255, (Byte)j, (Byte)(255 - i), lightness));
+                        Color clr = ColorUtilities.FromHSL(ColorUtilities.HSLColor.FromAhsl(255, (Byte)j, (Byte)(255 - i), lightness));
                         int stride = j * 4 + lineHeight;
                         pixels[stride] = clr.B;
                         pixels[stride + 1] = clr.G;

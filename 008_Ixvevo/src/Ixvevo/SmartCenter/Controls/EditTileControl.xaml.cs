@@ -244,7 +244,7 @@ namespace ixvevo.SmartCenter.Controls
             }
         }
 
-        private void ListBoxIcon_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ListBoxIcon_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             _ = ListBoxIcon.SelectedIndex;
         }
