@@ -100,6 +100,19 @@ namespace Ixvevo.PelnoRex.UI.Controls
             SetWindowPos(info.Handle, IntPtr.Zero, (int)left, (int)top, (int)width, (int)height, flags);
         }
 
+        /// <summary>
+        /// A tap on the application on the canvas takes it to Large view; the large view buttons
+        /// of LifeCenterChrome take it back.
+        /// </summary>
+        protected override void OnClick()
+        {
+            base.OnClick();
+            if (CurrentState != ApplicationChromeState.Large)
+            {
+                CurrentState = ApplicationChromeState.Large;
+            }
+        }
+
         private static void OnCurrentStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((ApplicationChrome)d).OnCurrentStateChanged((ApplicationChromeState)e.OldValue, (ApplicationChromeState)e.NewValue);
