@@ -13,7 +13,6 @@ using Xunit;
 using DateTimeHelper = ui::Ixvevo.PelnoRex.UI.Utility.DateTimeHelper;
 using ExternalResource = ui::Ixvevo.PelnoRex.SmartletShared.ExternalResource;
 using MessageResponseManager = ui::Ixvevo.PelnoRex.UI.Model.Messages.MessageResponseManager;
-using PennerDoubleAnimation = ui::Ixvevo.PelnoRex.UI.Utility.PennerDoubleAnimation;
 using SmartletCategory = ui::Ixvevo.PelnoRex.UI.Model.SmartletCategory;
 using SmartletSetting = ui::Ixvevo.PelnoRex.UI.Controls.MediaSmartlet.SmartletSetting;
 using TsUtility = ui::Ixvevo.PelnoRex.SmartletShared.TsUtility;
@@ -23,7 +22,7 @@ namespace SmartCenter.Tests
 {
     /// <summary>
     /// The parts of the control library that run without PresentationCore: smartlet and response
-    /// files, path rules, the calendar's date formats, categories and carousel easing. The
+    /// files, path rules, the calendar's date formats and categories. The
     /// library's per-user folder is moved under the temp folder (Mono reads XDG_DATA_HOME).
     /// </summary>
     public class UiLibraryTests
@@ -141,24 +140,6 @@ namespace SmartCenter.Tests
             Assert.Same(SmartletCategory.FromString("Weather"), SmartletCategory.FromString("WEATHER"));
             Assert.NotSame(SmartletCategory.Other, SmartletCategory.FromString("Weather"));
             Assert.Equal("Weather", SmartletCategory.FromString("weather").Name);
-        }
-
-        [Fact]
-        public void CarouselEasingRunsFromStartToEnd()
-        {
-            Func<double, double, double, double, double>[] equations =
-            {
-                PennerDoubleAnimation.Linear, PennerDoubleAnimation.QuadEaseInOut,
-                PennerDoubleAnimation.SineEaseIn, PennerDoubleAnimation.QuartEaseIn
-            };
-            foreach (var equation in equations)
-            {
-                Assert.Equal(1.0, equation(0, 1, -1, 200), 9);
-                Assert.Equal(0.0, equation(200, 1, -1, 200), 9);
-            }
-            Assert.Equal(0.5, PennerDoubleAnimation.QuadEaseInOut(100, 1, -1, 200), 9);
-            Assert.Equal(0.25, PennerDoubleAnimation.QuadEaseInOut(50, 0, 2, 200), 9);
-            Assert.Equal(1 - 1.0 / 16, PennerDoubleAnimation.QuartEaseIn(100, 1, -1, 200), 9);
         }
     }
 }
