@@ -1452,7 +1452,21 @@ namespace ixvevo.SmartCenter
                 }
                 EnableHostingApplications();
             }
+
+            // A turn of the primary display to or from portrait shows or removes the rotated-display
+            // message; the panel is turned a quarter so it reads along the landscape screen.
+            bool inLandScapeMode = Screen.PrimaryScreen.Bounds.Width >= Screen.PrimaryScreen.Bounds.Height;
+            if (inLandScapeMode == bDisplayRotated)
+            {
+                if (displayResolutionMesgPanel == null)
+                {
+                    displayResolutionMesgPanel = new DisplayResolutionMesgPanel();
+                }
+                displayResolutionMesgPanel.PrepareToShow(90);
+                ShowPlatformDisplayOrientationMessage(inLandScapeMode, displayResolutionMesgPanel);
+            }
         }
+        DisplayResolutionMesgPanel displayResolutionMesgPanel;
 
         /// <summary>
         /// Each call adds one to the disable count, which EnableHostingApplications must undo. The
