@@ -9,7 +9,6 @@ using ixvevo.SmartCenter.AmsConfig;
 using ixvevo.SmartCenter.AmsRuntime;
 using ixvevo.SmartCenter.Controls;
 using ixvevo.SmartCenter.Lib;
-using ixvevo.SmartCenter.Lib;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
