@@ -949,6 +949,7 @@ namespace ixvevo.SmartCenter
             {
                 GraffitiControl.DrawingArea.Strokes = new StrokeCollection();
             }
+            _graffitiShown = true;
             GraffitiControl.Visibility = Visibility.Visible;
             SetMainControlsVisibility(false);
             DoubleAnimation anim = new DoubleAnimation();
