@@ -49,8 +49,10 @@ namespace Ixvevo.PelnoRex.UI.Model.Messages
             currentFileName = String.Empty;
             table = new Hashtable();
             AlertArrivalRemovalEvent += eventHandler;
-            Initialize();
+            // The retry timer must exist before the first scan, which restarts it when a file
+            // cannot be read yet.
             InitializeTimer();
+            Initialize();
         }
 
         private void InitializeTimer()
