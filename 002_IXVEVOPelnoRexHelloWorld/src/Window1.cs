@@ -145,9 +145,9 @@ namespace IXVEVO.PelnoRex.HelloWorld
         {
             MessageEventArgs m = new MessageEventArgs();
 
-            // Expires two hours after the current UTC time, formatted with DateTime.ToString under
-            // the current culture.
-            m.Message.Expiration = DateTime.Now.ToUniversalTime().AddHours(2).ToString();
+            // Expires two hours after the current UTC time, in the en-US form (M/d/yyyy h:mm:ss tt)
+            // that the shell parses whatever its culture.
+            m.Message.Expiration = DateTime.Now.ToUniversalTime().AddHours(2).ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US"));
             m.Message.Icon = Icons[iconNumber];
             m.Message.Text = String.Format("An alert from my hosted application (Icon: {0}).", Icons[iconNumber]);
             m.Message.Title = "Hello Hosted App!";
