@@ -2,11 +2,12 @@ namespace Ixvevo.PelnoRex.UI.Utility
 {
     /// <summary>
     /// Settings that change how the shell looks and behaves, shared by the shell and the library.
-    /// Each starts at its type's default until the shell sets it.
+    /// Each starts at its type's default until the shell sets it. The shell sets none, so UiMode
+    /// starts as PelnoRexPro: the carousel of all tiles, with the smartlet manager started.
     /// </summary>
     public static class UserInterfaceOverridesAndCustomizations
     {
-        public static UiMode UiMode { get; set; }
+        public static UiMode UiMode { get; set; } = UiMode.PelnoRexPro;
 
         public static CarouselRowMode CarouselRowMode { get; set; }
 
