@@ -4,18 +4,22 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using System.Threading;
+using System.Xml.Serialization;
 using ixvevo.SmartCenter;
 using ixvevo.SmartCenter.AmsConfig;
 using ixvevo.SmartCenter.Lib;
+using IXVEVO.PelnoRex.Library.SCHelpers;
 using Xunit;
 
 namespace SmartCenter.Tests
 {
     /// <summary>
     /// The shell's core jobs that run without PresentationCore: the update-folder watcher, the
-    /// background queue's retries, the tile filters and the list of applied update files. The tile
-    /// settings themselves hold WPF colours, so nothing here loads an AppManagementSetting.
+    /// reader of hosted apps' requests, the background queue's retries, the tile filters and the
+    /// list of applied update files. The tile settings themselves hold WPF colours, so nothing here
+    /// loads an AppManagementSetting.
     /// </summary>
     public class ShellCoreTests
     {
@@ -44,6 +48,37 @@ namespace SmartCenter.Tests
                 File.Delete(file);
                 if (!folderExisted) Directory.Delete(folder);
                 if (!storeExisted) Directory.Delete(store);
+            }
+        }
+
+        [Fact]
+        public void RequestFileOfAHostedAppIsHandedOnAndDeleted()
+        {
+            string store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ApplicationInfo.directory);
+            bool storeExisted = Directory.Exists(store);
+            string file = Path.Combine(store, "Requests", Guid.NewGuid() + ".xml");
+            var handler = new RequestFileHandler();
+            RequestClass received = null;
+            var arrived = new ManualResetEventSlim();
+            handler.OnRequestReceived += request => { received = request; arrived.Set(); };
+            try
+            {
+                // Written as SmartCenter.Request writes it: a Request in UTF-16.
+                using (var writer = new StreamWriter(file, false, Encoding.Unicode))
+                {
+                    new XmlSerializer(typeof(Request)).Serialize(writer, new Request { Action = "http://www.example.com/" });
+                }
+
+                Assert.True(arrived.Wait(10000));
+                Assert.Equal("http://www.example.com/", received.Action);
+                Assert.True(received.Valid);
+                Assert.False(File.Exists(file));
+            }
+            finally
+            {
+                handler.Disconnect();
+                File.Delete(file);
+                if (!storeExisted) Directory.Delete(store, true);
             }
         }
 

@@ -143,11 +143,12 @@ namespace ixvevo.SmartCenter.AmsConfig
             return addedAtLeastOneApp;
         }
 
-        // always save the settings after collecting from the file
+        // always save the settings, and the list of applied update files, after collecting from the file
         public AppManagementSetting CollectAMSfromFileAndSaveConfig(string file, out bool addedAtLeastOneApp)
         {
             AppManagementSetting returnValue = CollectAMSfromFile(file, out addedAtLeastOneApp);
             AppStoreSettings.Save();
+            AMSUpdateListSerializer.Serialize(AcsUpdateList);
             return returnValue;
         }
 

@@ -104,6 +104,25 @@ namespace ixvevo.SmartCenter.AmsRuntime
         }
 
         /// <summary>
+        /// Opens a web address as a web tile opens: the shell's browser, hosted, given the address
+        /// after "chromeless". The page has no tile; it is closed with the free apps.
+        /// </summary>
+        public void OpenWebPage(string url)
+        {
+            AppManagementSetting ams = new AppManagementSetting
+            {
+                AppId = Guid.NewGuid(),
+                AmsType = AppType.Web,
+                DisplayName = url,
+                AppPath = FileNameInfo.BrowserApp,
+                AppParameters = ApplicationInfo.chromeless + " " + url
+            };
+            HostedApplicationInfo page = CreateHostedApplicationInfo(ams);
+            _freeApps.Add(page);
+            page.Launch();
+        }
+
+        /// <summary>
         /// Finds the tile's hosted application by its app id; null when the id is no Guid or no
         /// tile has it.
         /// </summary>

@@ -54,6 +54,9 @@ namespace ixvevo.SmartCenter
         // Used to Control the media Detection
         private MediaDeviceDetection _mediaDeviceDetection;
 
+        // Reads the requests hosted applications write through SmartCenter.Request
+        private RequestFileHandler _requestFileHandler;
+
         //used WSTSessionChange message 
         private WTSSessionChangeHandler _wtsSession;
 
@@ -1124,6 +1127,8 @@ namespace ixvevo.SmartCenter
             }
             BackgroundName = AmsRuntimeMgr.StoreManager.AppStoreSettings.ParallaxBackgroundName;
             AmsRuntimeMgr.SetAmsFileWatcher(new UpdateAMSConfigFile(UpdateHandlerOnUpdateAmsConfigFile));
+            _requestFileHandler = new RequestFileHandler();
+            _requestFileHandler.OnRequestReceived += new RequestReceivedDelegate(RequestHandlerOnRequestReceived);
             SmartletShared.DragDropWindowHelper.ExtensionSupportAllowDrop(this);
             PART_LifeCenterChrome.MainMenuPopup.Menu.MagicMenuSelected += new EventHandler<MagicMenuSelectedEventArgs>(Menu_MagicMenuSelected);
             KeyUp += new KeyEventHandler(ControlWindow_KeyUp);
@@ -1873,6 +1878,27 @@ namespace ixvevo.SmartCenter
                 {
                     AmsRuntimeMgr.GetSettingAndProcessIt(file);
 
+                }, new object[0]);
+        }
+
+        /// <summary>
+        /// A hosted application's request: a tile's app id launches that tile as a tap on it does,
+        /// a web address opens as a web tile does; any other Action is dropped.
+        /// </summary>
+        public void RequestHandlerOnRequestReceived(RequestClass request)
+        {
+            Application.Current.Dispatcher.Invoke(
+                (Action)delegate()
+                {
+                    string url;
+                    if (AmsRuntimeMgr.FindHostedApplicationInfo(request.Action) != null)
+                    {
+                        LaunchHostedAppFromAppId(request.Action, true);
+                    }
+                    else if (UriValidator.ValidateAndStandardizeUrl(request.Action, out url))
+                    {
+                        AmsRuntimeMgr.OpenWebPage(url);
+                    }
                 }, new object[0]);
         }
         private void Test()

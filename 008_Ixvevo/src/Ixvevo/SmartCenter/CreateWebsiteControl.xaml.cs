@@ -252,7 +252,7 @@ namespace ixvevo.SmartCenter
                 ams.IconName = "internet_nr";
                 ams.IsVisible = true;
                 ams.UserEditable = true;
-                ams.AmsType = AppType.BrowserApp;
+                ams.AmsType = AppType.Web;
                 ams.RunAtStartup = false;
                 ams.AllowAttach = false;
 

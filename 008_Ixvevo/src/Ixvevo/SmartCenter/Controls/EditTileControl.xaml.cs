@@ -304,8 +304,8 @@ namespace ixvevo.SmartCenter.Controls
             }
 
             bool isUrlValid = false;
-            //test if that type of app is HTML and in that case test the url is formatted correctly
-            if (ams.AmsType == ixvevo.SmartCenter.AmsConfig.AppType.HTML)
+            //test if that type of app is Web and in that case test the url is formatted correctly
+            if (ams.AmsType == ixvevo.SmartCenter.AmsConfig.AppType.Web)
             {
                 var adjustedUrl = string.Empty;
                 isUrlValid = ixvevo.SmartCenter.Lib.UriValidator.ValidateAndStandardizeUrl(TextBoxAppParameters.Text, out adjustedUrl);
@@ -377,8 +377,8 @@ namespace ixvevo.SmartCenter.Controls
                     IsTileDataValid = false;
                 }
                 
-                //test if that type of app is HTML and in that case test the url is formatted correctly and failback to the existing parameters if not
-                if (ams.AmsType == ixvevo.SmartCenter.AmsConfig.AppType.HTML)
+                //test if that type of app is Web and in that case test the url is formatted correctly and failback to the existing parameters if not
+                if (ams.AmsType == ixvevo.SmartCenter.AmsConfig.AppType.Web)
                 {
                     var adjustedUrl = ams.AppParameters;
                     var isUrlValid = ixvevo.SmartCenter.Lib.UriValidator.ValidateAndStandardizeUrl(ams.AppParameters, out adjustedUrl);
