@@ -148,6 +148,17 @@ namespace Ixvevo.PelnoRex.SmartletShared
         }
 
         /// <summary>
+        /// Reads an object of type T from its XML text.
+        /// </summary>
+        public static T CreateObjectFromString<T>(string xml)
+        {
+            using (var reader = new StringReader(xml))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            }
+        }
+
+        /// <summary>
         /// Adds a smartlet: its resources go to a resource file and its settings to a new
         /// .smartlet file in the smartlet folder, where the smartlet manager picks it up. The
         /// settings are written under a .smartletx name first and then renamed, so the manager

@@ -13,7 +13,7 @@ namespace ixvevo.SmartCenter.AppManagement
   using System.Diagnostics;
 
   using ixvevo.SmartCenter.SafeHandles;
-  using ixvevo.SmartCenter.Win32;
+  using Ixvevo.PelnoRex.UI.SmartCenter;
 
   /// <summary>
   /// Class to capture an app window with dwm and display it in an info view

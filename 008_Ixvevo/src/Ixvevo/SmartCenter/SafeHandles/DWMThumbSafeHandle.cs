@@ -1,6 +1,6 @@
 /*
  * Owns a thumbnail handle from the desktop window manager and unregisters it through
- * Win32.DwmUnregisterThumbnail when the wrapper is disposed or finalized, so the thumbnail does
+ * Win32.DwmUnregisterThumbnail (the UI library's, which builds this file) when the wrapper is disposed or finalized, so the thumbnail does
  * not outlast the object. Zero means there is no thumbnail. Unlike the other handle wrappers, this
  * one traces a successful release as well as a failed one.
  */
@@ -15,7 +15,7 @@ using System.Security;
 using System.Security.Permissions;
 using System.Security.Principal;
 using Microsoft.Win32.SafeHandles;
-using ixvevo.SmartCenter.Win32;
+using Ixvevo.PelnoRex.UI.SmartCenter;
 
 namespace ixvevo.SmartCenter.SafeHandles
 { 
@@ -42,7 +42,7 @@ namespace ixvevo.SmartCenter.SafeHandles
             {
                 if(!IsInvalid)
                 {
-                    ixvevo.SmartCenter.Win32.Win32.DwmUnregisterThumbnail(handle);
+                    Win32.DwmUnregisterThumbnail(handle);
                     // Zeroing the field makes IsInvalid true afterwards, so a repeated release
                     // skips the native call.
                     handle = System.IntPtr.Zero;
