@@ -1150,7 +1150,7 @@ namespace ixvevo.SmartCenter
             AddHandler(DragRegion.AutoScrollStartedEvent, new RoutedEventHandler(OnDragRegionAutoScrollStarted));
             PART_TouchCanvas.AddHandler(DragRegion.DragCompletedEvent, new RoutedEventHandler(OnDragOrScrollCompleted));
             AddHandler(TouchCanvas.ScrollCompletedEvent, new RoutedEventHandler(OnDragOrScrollCompleted));
-            AddHandler(Alert.AlertActionEvent, new AlertActionHandler(OnAlertAction));
+            AddHandler(Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome.Alert.AlertActionEvent, new AlertActionHandler(OnAlertAction));
 
             
             RefreshMagicMenuAndFilterButtons();

@@ -175,7 +175,7 @@ namespace ixvevo.SmartCenter.Controls {
             if (!_isLoaded) {
                 this._isLoaded = true;
                 this._table = new Hashtable();
-                this._serializer = new XmlSerializer(typeof(Lib.Message));
+                this._serializer = new XmlSerializer(typeof(Ixvevo.PelnoRex.UI.Model.Messages.Message));
 
                 // The folder sits under the user's local application data and is created if
                 // absent, since FileSystemWatcher.Path rejects a directory that does not exist.
@@ -300,7 +300,7 @@ namespace ixvevo.SmartCenter.Controls {
                         // event retries.
                         StreamReader reader = new StreamReader(File.Open(filepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
                         try {
-                            Lib.Message message = (Lib.Message)this._serializer.Deserialize(reader);
+                            Ixvevo.PelnoRex.UI.Model.Messages.Message message = (Ixvevo.PelnoRex.UI.Model.Messages.Message)this._serializer.Deserialize(reader);
                             try {
                                 Alert.MessageData data = new MessageData();
                                 data.FileName = filepath;
