@@ -4,6 +4,7 @@ using Microsoft.VisualBasic.ApplicationServices;
 using ixvevo.SmartCenter.AmsConfig;
 using ixvevo.SmartCenter.AmsRuntime;
 using ixvevo.SmartCenter.Lib;
+using Ixvevo.PelnoRex.UI.Utility;
 using StartupEventArgs = System.Windows.StartupEventArgs;
 
 namespace ixvevo.SmartCenter
@@ -42,6 +43,20 @@ namespace ixvevo.SmartCenter
                 string lang;
                 return StringResourceLoader.GetLangCountryInfo(out lang, UseUICulture);
             }
+        }
+
+        /// <summary>
+        /// Layout units to device pixels across the width and the height: the display's DPI
+        /// coefficients.
+        /// </summary>
+        public double ScaleWidth
+        {
+            get { return DpiCoefficient.X; }
+        }
+
+        public double ScaleHeight
+        {
+            get { return DpiCoefficient.Y; }
         }
 
         protected override void OnStartup(StartupEventArgs e)

@@ -19,16 +19,15 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using ixvevo.SmartCenter.DataAccess;
-using ixvevo.SmartCenter.Gui;
 using ixvevo.SmartCenter.Lib;
-using ixvevo.SmartCenter.AppManagement;
-using ixvevo.SmartCenter.Logging;
+using ixvevo.SmartCenter.AmsConfig;
 using dw = System.Windows;
-using Win32=ixvevo.SmartCenter.Win32.Win32;
+using Utility = Ixvevo.PelnoRex.SmartletShared.TsUtility;
 
 namespace ixvevo.SmartCenter.Windows
 {
+	using Win32=ixvevo.SmartCenter.Win32.Win32;
+
 	/// <summary>
 	/// Control for displaing the window of the targeted application.
 	/// </summary>
