@@ -17,6 +17,7 @@ namespace ixvevo.SmartCenter.AmsConfig
         WebPage,
         Web,
         HTML,
-        BrowserApp
+        BrowserApp,
+        ExternalApp
     }
 }

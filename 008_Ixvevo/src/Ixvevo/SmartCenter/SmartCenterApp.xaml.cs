@@ -46,6 +46,14 @@ namespace ixvevo.SmartCenter
         }
 
         /// <summary>
+        /// The tile settings of the store the hosted-app runtime was built over.
+        /// </summary>
+        public SmartCenterSettings SmartCenterSettings
+        {
+            get { return _controlWindow.AmsRuntimeMgr.StoreManager.AppStoreSettings; }
+        }
+
+        /// <summary>
         /// Layout units to device pixels across the width and the height: the display's DPI
         /// coefficients.
         /// </summary>

@@ -13,7 +13,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using ixvevo.SmartCenter.AppManagement;
-using ixvevo.SmartCenter.InfoViews;
+using ixvevo.SmartCenter.AmsConfig;
 using ixvevo.SmartCenter.Lib;
 using System.IO;
 using ixvevo.SmartCenter.Win32;

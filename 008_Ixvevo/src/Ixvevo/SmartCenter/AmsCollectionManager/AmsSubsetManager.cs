@@ -10,6 +10,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using ixvevo.SmartCenter.AppManagement;
+using ixvevo.SmartCenter.AmsConfig;
 
 namespace ixvevo.SmartCenter.AmsCollectionManager
 {
