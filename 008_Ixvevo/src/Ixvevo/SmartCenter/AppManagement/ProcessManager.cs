@@ -15,7 +15,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Threading;
 using ixvevo.SmartCenter.Win32;
-using HPCommonMediaCenter;
 using System.IO;
 using System.Collections.Generic;
 

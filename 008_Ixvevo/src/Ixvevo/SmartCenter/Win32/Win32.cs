@@ -49,6 +49,7 @@ namespace ixvevo.SmartCenter.Win32
         public const int GWL_EXSTYLE = -20;
 
         public const uint WS_VISIBLE = 0x10000000;
+        public const int WS_SYSMENU = 0x00080000;
         public const int WS_POPUP = unchecked((int)0x80000000);
         public const int WS_EX_TOPMOST = 0x00000008;
         public const int WS_EX_TOOLWINDOW = 0x00000080;
@@ -80,6 +81,7 @@ namespace ixvevo.SmartCenter.Win32
         public enum WindowShowStyle
         {
             Hide = 0,
+            ShowNormal = 1,
             Show = 5
         }
 
@@ -192,6 +194,21 @@ namespace ixvevo.SmartCenter.Win32
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool IsHungAppWindow(IntPtr hWnd);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
+
+        /// <summary>
+        /// True when the window's style carries a system menu (WS_SYSMENU).
+        /// </summary>
+        public static bool HasSysMenu(IntPtr hWnd)
+        {
+            return (GetWindowLong(hWnd, GWL_STYLE) & WS_SYSMENU) != 0;
+        }
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool SetPriorityClass(IntPtr hProcess, uint dwPriorityClass);
 
         /// <summary>
         /// True for an existing window that Windows does not report as hung, so a style change or
