@@ -19,6 +19,11 @@ namespace ixvevo.SmartCenter
         private ControlWindow _controlWindow;
 
         /// <summary>
+        /// A method that takes and returns nothing, as the code hands such methods on to run.
+        /// </summary>
+        public delegate void MethodNoParameters();
+
+        /// <summary>
         /// Entry point: a second launch is handed to the instance already running.
         /// </summary>
         [STAThread]

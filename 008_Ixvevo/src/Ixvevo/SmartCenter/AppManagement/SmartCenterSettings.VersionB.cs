@@ -1,6 +1,6 @@
 /*
- * The part of SmartCenterSettings that only version B's application class compiles: it runs its
- * check through SmartCenterApp.MethodNoParameters. It stays out of the build (README).
+ * The part of SmartCenterSettings that version B adds: a check of the local config file, run
+ * through SmartCenterApp.MethodNoParameters. Nothing in the shell calls it.
  */
 using System;
 using System.Configuration;
