@@ -1,7 +1,7 @@
 /*
  * Owns a thumbnail handle from the desktop window manager and unregisters it through
- * Win32.DwmUnregisterThumbnail (the UI library's, which builds this file) when the wrapper is disposed or finalized, so the thumbnail does
- * not outlast the object. Zero means there is no thumbnail. Unlike the other handle wrappers, this
+ * Win32.DwmUnregisterThumbnail (the UI library's, which builds this file) when the wrapper is
+ * disposed or finalized, so the thumbnail does not outlast the object. Zero means there is no thumbnail. Unlike the other handle wrappers, this
  * one traces a successful release as well as a failed one.
  */
 using System;

@@ -232,9 +232,6 @@ namespace ixvevo.SmartCenter.Win32
         public static extern bool UnhookWinEvent(IntPtr hWinEventHook);
 
         [DllImport("dwmapi.dll")]
-        public static extern int DwmUnregisterThumbnail(IntPtr hThumbnailId);
-
-        [DllImport("dwmapi.dll")]
         public static extern int DwmIsCompositionEnabled([MarshalAs(UnmanagedType.Bool)] out bool pfEnabled);
 
         /// <summary>
