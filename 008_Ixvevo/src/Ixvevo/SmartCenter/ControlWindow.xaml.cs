@@ -1153,13 +1153,13 @@ namespace ixvevo.SmartCenter
             AddHandler(Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome.Alert.AlertActionEvent, new AlertActionHandler(OnAlertAction));
 
             
-            RefreshMagicMenuAndFilterButtons();
-
             // Processes of apps that do not allow attaching are ended before the runtime
             // collection is built and free apps are started, so stale instances are not picked up.
             CloseAllProcessesNonAttach(AmsRuntimeMgr.StoreManager.AppStoreSettings.Coll.AppManagementSettingsBottom);
             AmsRuntimeMgr.CreateRuntimeCollection();
             AmsRuntimeMgr.StartFreeApps();
+            // The menu finds its Create tile in HostedAppColl, which is filled only now.
+            RefreshMagicMenuAndFilterButtons();
             PART_LifeCenterChrome.CarouselLoadCompleted = true;
 
             int totalItems = AmsRuntimeMgr.HostedAppColl.Count;
@@ -2329,8 +2329,6 @@ namespace ixvevo.SmartCenter
 
         private void PersonalizeContainer_Hide_Executed(Object sender, ExecutedRoutedEventArgs e)
         {
-            RefreshMagicMenuAndFilterButtons();
-
             // The panel is discarded on hide and built again on the next show.
             if (this._personalizeContainerControl != null)
             {
@@ -2340,6 +2338,8 @@ namespace ixvevo.SmartCenter
                 this._personalizeContainerControl = null;
                 LazyLoadedPersonalizeContainer.Content = null;
             }
+            // Built after the hide, when the Advanced tab has written its menu settings.
+            RefreshMagicMenuAndFilterButtons();
 
             // The carousel order is written into the settings before they are saved.
             UpdateAppSettingIndexToReflectCarouselOrder();
