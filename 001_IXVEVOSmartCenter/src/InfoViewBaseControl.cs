@@ -127,10 +127,11 @@ namespace ixvevo.SmartCenter
             if (Ams != null)
             {
                 
-                if(Ams.IsHostedApp)
+                if(Ams.IsHostedApp && !bCheckOnly && _hostedAppInfo.State == HostedAppInfoState.NotRunning)
                 {
-                    // The foreground lock taken here is released in AcquireProcessMainWindowHandle
-                    // once a window has been found.
+                    // The foreground lock is taken only for a real launch and is released once a
+                    // window has been found, or when the process is gone or the wait ends without
+                    // one.
                     ForegroundLockManager.LockForeground(Ams.DisplayName);
                 }
                 // A real launch happens only from NotRunning, while a check-only call proceeds in
@@ -177,12 +178,17 @@ namespace ixvevo.SmartCenter
                                 }
                                 if (!aTimer.Enabled)
                                 {
+                                    ForegroundLockManager.UnlockForeground(Ams.DisplayName);
                                     aTimer.Dispose();
                                 }
                                 
                             };
                             aTimer.Enabled = true;
                         }
+                    }
+                    if (Ams.IsHostedApp && !bCheckOnly && (_procManager.CurrentProcess == null || ProcessExtensionMethods.HasExited(_procManager.CurrentProcess)))
+                    {
+                        ForegroundLockManager.UnlockForeground(Ams.DisplayName);
                     }
                     // app was already gone, so send notice the app is not running
                     if ((_procManager.CurrentProcess != null) && ProcessExtensionMethods.HasExited(_procManager.CurrentProcess))
