@@ -61,8 +61,8 @@ namespace ixvevo.SmartCenter
                 // The HRESULT is ignored; a failed launch leaves dwProcessId at zero, and
                 // GetProcessById then throws, which the catch turns into a null return.
                 IELaunchURL(Url, out procInfo, IntPtr.Zero);
-                // The process is looked up by id only, so the native handles in procInfo are never
-                // closed here.
+                // The process is looked up by id only; the native handles in procInfo are closed
+                // in the finally block.
                 Process p = Process.GetProcessById(procInfo.dwProcessId);
                 if (exitEvent != null)
                 {
@@ -78,6 +78,11 @@ namespace ixvevo.SmartCenter
                 // Every failure, including a browser that exits before the id lookup, is reported
                 // only as null.
                 return null;
+            }
+            finally
+            {
+                if (procInfo.hProcess != IntPtr.Zero) CloseHandle(procInfo.hProcess);
+                if (procInfo.hThread != IntPtr.Zero) CloseHandle(procInfo.hThread);
             }
 
         }
@@ -228,5 +233,8 @@ namespace ixvevo.SmartCenter
         out PROCESS_INFORMATION procInfo,
             IntPtr pReserved
             );
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
     }
 }
