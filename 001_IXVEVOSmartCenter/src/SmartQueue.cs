@@ -34,15 +34,16 @@ namespace ixvevo.SmartCenter
         /// <returns>First object waiting in queue, in original order, or the first object of ObjectList, or null if no objects</returns>
         protected T GetNextData()
         {
-            // QueuedObjects is the lock for both collections here, while UpdateList locks
-            // ObjectList instead.
+            // QueuedObjects is the lock for the queue, and ObjectList's own lock is held while it
+            // is read, as UpdateList does.
             lock (QueuedObjects)
             {
                 if (QueuedObjects.Count > 0)
                     return QueuedObjects.Dequeue();
                 // ObjectList[0] is only looked at, not removed. The caller has to remove it, or
                 // the same item comes back on every call.
-                return ObjectList != null && ObjectList.Count > 0 ? ObjectList[0] : null;
+                lock (ObjectList)
+                    return ObjectList != null && ObjectList.Count > 0 ? ObjectList[0] : null;
             }
         }
 
