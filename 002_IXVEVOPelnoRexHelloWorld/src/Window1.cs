@@ -42,7 +42,7 @@ namespace IXVEVO.PelnoRex.HelloWorld
             WM_WINDOWPOSCHANGING = 0x0046, // 70
             WM_SHOWWINDOW = 0x0018, // 24
             WM_TABLET_DEFBASE = 0x02C0, //704
-            WM_TABLET_FLICK = 0x02D3, //715
+            WM_TABLET_FLICK = 0x02CB, //715
             // WM_TABLET_FLICK is by inspection; not in wisp.h
         }
 
