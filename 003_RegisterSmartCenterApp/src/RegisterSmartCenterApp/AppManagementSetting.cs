@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
@@ -62,21 +63,41 @@ namespace RegisterSmartCenterApp
             {
                 this.FilterInclude = new AMSFilter();
             }
-            // FilterInclude, FilterExclude and LocalizedDisplayNames end up as the same instances
-            // org holds, so a change made through either setting shows in both.
-            this.FilterInclude = org.FilterInclude;
+            // FilterInclude, FilterExclude and LocalizedDisplayNames get their own instances copied
+            // from org's, so a change made through one setting does not show in the other.
+            this.FilterInclude = CloneFilter(org.FilterInclude);
             if (this.FilterExclude == null)
             {
                 this.FilterExclude = new AMSFilter();
             }
-            this.FilterExclude = org.FilterExclude;
+            this.FilterExclude = CloneFilter(org.FilterExclude);
             if (this.LocalizedDisplayNames == null)
             {
                 this.LocalizedDisplayNames = new SerializableDictionary<string, string>();
             }
-            this.LocalizedDisplayNames = org.LocalizedDisplayNames;
+            if (org.LocalizedDisplayNames != null && org.LocalizedDisplayNames.HashTable != null)
+            {
+                this.LocalizedDisplayNames.HashTable = new Dictionary<string, string>(org.LocalizedDisplayNames.HashTable);
+                this.LocalizedDisplayNames.Name = org.LocalizedDisplayNames.Name;
+                this.LocalizedDisplayNames.Value = org.LocalizedDisplayNames.Value;
+            }
             this.InitialCollectionIndex = Int32.MaxValue;
             this.UseDefaultAutoPlay = org.UseDefaultAutoPlay;
+        }
+
+        private static AMSFilter CloneFilter(AMSFilter filter)
+        {
+            if (filter == null)
+            {
+                return new AMSFilter();
+            }
+            var serializer = new XmlSerializer(typeof(AMSFilter));
+            using (var stream = new MemoryStream())
+            {
+                serializer.Serialize(stream, filter);
+                stream.Position = 0;
+                return (AMSFilter)serializer.Deserialize(stream);
+            }
         }
 
         #region ctrl params
