@@ -68,6 +68,7 @@ namespace RegisterSmartCenterApp
                         if (DoesAppSettingAlreadyExist(args[1], store, out storeFile))
                         {
                             System.IO.File.Delete(storeFile);
+                            RemoveAppGuidFromList(store, storeFile);
                             // On an update the old file is already deleted, so a failed copy here
                             // leaves the AppId unregistered and falls through to exit code 1.
                             if (CopyAndRenameAppManagementSettingFile(args[1], store, false) != string.Empty)
@@ -276,6 +277,33 @@ namespace RegisterSmartCenterApp
                 Console.WriteLine(String.Format("File does not exist: {0}", originalFile));
             }
             return string.Empty;
+        }
+
+        private static void RemoveAppGuidFromList(StoreKind store, string appGuid)
+        {
+            string path = GetApplistFile(store);
+            if (!System.IO.File.Exists(path))
+            {
+                return;
+            }
+            XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<string>));
+            try
+            {
+                List<string> appIds;
+                using (StreamReader sr = new StreamReader(System.IO.File.Open(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)))
+                using (XmlReader xr = XmlReader.Create(sr, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
+                {
+                    appIds = (List<string>)xmlSerializer.Deserialize(xr);
+                }
+                if ((appIds != null) && (appIds.RemoveAll(s => string.Equals(s, appGuid, StringComparison.OrdinalIgnoreCase)) > 0))
+                {
+                    using (StreamWriter sw = new StreamWriter(System.IO.File.Open(path, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read), Encoding.Unicode))
+                    {
+                        xmlSerializer.Serialize(sw, appIds);
+                    }
+                }
+            }
+            catch { }
         }
 
         private static string GetStorePath(StoreKind store)
