@@ -15,7 +15,15 @@ namespace IXVEVO.PelnoRex.Library.SCHelpers
             RegistryKey hpRkWinProduct = Registry.LocalMachine.OpenSubKey("Software\\MellaDor\\CPC\\SmartCenter");
             if (hpRkWinProduct != null)
             {
-                string installedVersion = GetStringValueFromStringEntry(hpRkWinProduct, "InstalledVersion");
+                string installedVersion;
+                try
+                {
+                    installedVersion = GetStringValueFromStringEntry(hpRkWinProduct, "InstalledVersion");
+                }
+                finally
+                {
+                    hpRkWinProduct.Close();
+                }
                 if (!String.IsNullOrEmpty(installedVersion))
                 {
                     _installedVersion = new Version(installedVersion);
