@@ -40,7 +40,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.Commands
             CommandParameter<object> parameterImpl = parameter as CommandParameter<object>;
             if (parameterImpl == null)
             {
-                throw new InvalidCastException(String.Format("Failed to case {0} to {1}", parameter.GetType(), typeof(CommandParameter<object>)));
+                throw new InvalidCastException(String.Format("Failed to case {0} to {1}", parameter == null ? null : parameter.GetType(), typeof(CommandParameter<object>)));
             }
 
             // The stored value is cast here, so a value that is not a TCustomParameter throws
@@ -96,7 +96,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.Commands
             EventCommandParameter<object, RoutedEventArgs> parameterImpl = parameter as EventCommandParameter<object, RoutedEventArgs>;
             if (parameterImpl == null)
             {
-                throw new InvalidCastException(String.Format("Failed to case {0} to {1}", parameter.GetType(), typeof(EventCommandParameter<object, RoutedEventArgs>)));
+                throw new InvalidCastException(String.Format("Failed to case {0} to {1}", parameter == null ? null : parameter.GetType(), typeof(EventCommandParameter<object, RoutedEventArgs>)));
             }
 
             // The custom value and the event args are both cast. A TEventArgs narrower than the
