@@ -10,9 +10,11 @@ namespace Ixvevo.PelnoRex.UI.Controls
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
+            if (values[0] == DependencyProperty.UnsetValue || values[0] == null)
+                return false;
             SmartletCategory thisFilter = (SmartletCategory) values[0];
-            // Only values[1] may be unset. values[0] is cast before this check, and a null
-            // thisFilter throws on Equals below.
+            // Either value may be unset. values[0] is checked before its cast, so
+            // thisFilter is not null at Equals below.
             if (values[1] == DependencyProperty.UnsetValue)
                 return false;
 
