@@ -184,10 +184,17 @@ namespace Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome
             }
             else
             {
-                RemoveAlert(e.Alert);
-                // RemoveAlert leaves CurrentAlert alone, so the states are refreshed here for the
-                // shorter list.
-                UpdateStates(false);
+                if (e.Alert == _currentAlert)
+                {
+                    CurrentAlert = RemoveAlert(e.Alert);
+                }
+                else
+                {
+                    RemoveAlert(e.Alert);
+                    // RemoveAlert leaves CurrentAlert alone, so the states are refreshed here for the
+                    // shorter list.
+                    UpdateStates(false);
+                }
             }
             
         }
