@@ -198,10 +198,10 @@ namespace Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome
             // With a coefficient of 1.5, AdjustedWidth becomes 207 / 1.5 = 138.
             AdjustedWidth = _defaultWidth / resCo;
             AdjustedHeight = _defaultHeight;
-            // This divides the current value, not the constant default.
-            CellWidth = CellWidth / resCo;
+            // This divides the constant default, not the current value.
+            CellWidth = _cellWidth / resCo;
             CellHeight = _cellHeight;
-            CalWidth = CalWidth / resCo;
+            CalWidth = _calWidth / resCo;
         }
 
         void DatePicker_Loaded(object sender, RoutedEventArgs e)
