@@ -82,6 +82,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome
             // The popup and calendar are created only on Loaded, so Open and Dismiss require a
             // loaded control.
             Loaded += (s, e) => OnLoaded();
+            Unloaded += (s, e) => _timer.Stop();
             InitializeComponent();
         }
         #endregion
@@ -96,8 +97,8 @@ namespace Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome
             base.OnInitialized(e);
 
             _timer = new DispatcherTimer();
-            // Time is shown only to the minute. Ticks count from when the timer starts, not from
-            // the minute boundary.
+            // Time is shown only to the minute. Each update realigns the interval to the next
+            // minute boundary.
             _timer.Interval = TimeSpan.FromSeconds(60);
 
             _timer.Tick += (s, e1) => UpdateTime();
@@ -153,6 +154,13 @@ namespace Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome
 
         private void OnLoaded()
         {
+            if (_popup != null)
+            {
+                // Loaded again after Unloaded: the popup, calendar and animations already exist.
+                UpdateTime();
+                _timer.Start();
+                return;
+            }
             IsAnimatingCalendar = false;
 
             // Init Popup
@@ -232,6 +240,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome
             string timeStr = CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
 
             var temp = DateTime.Now;
+            _timer.Interval = TimeSpan.FromMilliseconds(60000 - temp.Second * 1000 - temp.Millisecond);
             this.Time = temp.ToString(timeStr);
             // take care of "en-us"
             if (CultureInfo.CurrentCulture.Name.ToLower() == "en-us")
