@@ -419,16 +419,26 @@ namespace Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome
             Storyboard.SetTarget(close, this);
             Storyboard.SetTargetProperty(close, new PropertyPath(VolumeControl.ViewportWidthProperty));
 
-            _sb_open = (Storyboard)Resources["SB_Open"];
-            // The animations are added to the XAML storyboards that the VolumeButton Checked and
-            // Unchecked triggers start.
-            _sb_open.Children.Add(open);
-            _sb_close = (Storyboard)Resources["SB_Close"];
-            _sb_close.Children.Add(close);
+            if (_sb_open == null)
+            {
+                _sb_open = (Storyboard)Resources["SB_Open"];
+                // The animations are added to the XAML storyboards that the VolumeButton Checked and
+                // Unchecked triggers start.
+                _sb_open.Children.Add(open);
+                _sb_close = (Storyboard)Resources["SB_Close"];
+                _sb_close.Children.Add(close);
 
-            // Closing is raised when IsOpen turns false; Closed is raised only after the slide-out
-            // finishes.
-            _sb_close.Completed += (s, e) => OnVolumeControlClosed();
+                // Closing is raised when IsOpen turns false; Closed is raised only after the slide-out
+                // finishes.
+                _sb_close.Completed += (s, e) => OnVolumeControlClosed();
+            }
+
+            if (endPointVolume == null)
+            {
+                endPointVolume = new AudioEndPointVolume();
+                endPointVolume.OnVolumeNotification +=
+                    new AudioEndpointVolumeNotificationDelegate(endPointVolumeManager_AudioEndPointVolumeNotified);
+            }
 
             if (endPointVolume != null)
             {
@@ -445,10 +455,12 @@ namespace Ixvevo.PelnoRex.UI.Controls.LifeCenterChrome
             UpdateStates(false);
 
             _timeoutTimer.Interval = TimeSpan.FromMilliseconds(Timeout_Milliseconds);
+            _timeoutTimer.Tick -= HideVolume;
             _timeoutTimer.Tick += HideVolume;
             // HideVolume finds the control through the timer's Tag.
             _timeoutTimer.Tag = this;
 
+            this.MouseMove -= VolumeControl_MouseMove;
             this.MouseMove += VolumeControl_MouseMove;
         }
 
