@@ -188,11 +188,14 @@ namespace Ixvevo.PelnoRex.UI.Controls.MagicMenu
 
             // The popup is hidden only after the menu's fade finishes, so the close animation
             // stays visible.
-            Menu.DismissAnimationCompleted += delegate(object s, DismissAnimationCompletedEventArgs e)
-             {
-                 _popup.IsOpen = false;
-                 IsOpened = false;
-             };
+            Menu.DismissAnimationCompleted -= OnMenuDismissAnimationCompleted;
+            Menu.DismissAnimationCompleted += OnMenuDismissAnimationCompleted;
+        }
+
+        private void OnMenuDismissAnimationCompleted(object s, DismissAnimationCompletedEventArgs e)
+        {
+            _popup.IsOpen = false;
+            IsOpened = false;
         }
 
 
