@@ -63,6 +63,12 @@ namespace Ixvevo.PelnoRex.UI.Controls.MagicMenu
 
         public override void ExpandAnim() 
         {
+            // Drop the height held by the last open and lay the menu out again, so NatureHeight
+            // reflects the current items.
+            LayoutRoot.BeginAnimation(Grid.HeightProperty, null);
+            LayoutRoot.Height = double.NaN;
+            UpdateLayout();
+
             if (_sb_Open == null)
             {
                 PresentationSource presentationSource = PresentationSource.FromVisual(Application.Current.MainWindow);
@@ -70,8 +76,8 @@ namespace Ixvevo.PelnoRex.UI.Controls.MagicMenu
                 // magic menu base grid's height animate
                 DoubleAnimation heightAnim = new DoubleAnimation();
                 heightAnim.From = 0;
-                // This is read only when the storyboard is first built. Later expands animate to
-                // the height captured the first time.
+                // This is set again before every expand, so each expand animates to the current
+                // height.
                 heightAnim.To = NatureHeight;
                 heightAnim.Duration = TimeSpan.FromMilliseconds(200);
                 Storyboard.SetTarget(heightAnim, LayoutRoot);
@@ -135,6 +141,8 @@ namespace Ixvevo.PelnoRex.UI.Controls.MagicMenu
                 _sb_Open.Children.Add(expandDoubleAnim);
             }
 
+            ((DoubleAnimation)_sb_Open.Children[0]).To = NatureHeight;
+            LayoutRoot.Height = NatureHeight;
             _sb_Open.Begin();
 		}
 
