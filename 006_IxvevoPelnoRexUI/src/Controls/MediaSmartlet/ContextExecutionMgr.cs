@@ -67,9 +67,10 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
             Dispatcher dispatcher = GetDispatcher(dtype);
             if (null != dispatcher)
             {
-                dispatcher.BeginInvoke(beginAction).Completed+=
-                    (s,o)=>
+                dispatcher.BeginInvoke((Action)(
+                    ()=>
                         {
+                            beginAction();
                             if (null != endAction)
                             {
                                 endAction();
@@ -78,7 +79,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
                             {
                                 Trace.WriteLine(String.Format("Completed {0}", beginAction));
                             }
-                        };
+                        }));
             }
         }
 
