@@ -178,6 +178,9 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
                         Trace.WriteLine("LoadExtension() error: " + x.Message + Environment.NewLine + x.StackTrace);
                     }
                 }
+                if (!success && config.Domain != null && SmartletDomainAppReference.Remove(config.AppId) == 0) {
+                    ListProcessAppDomains.RemoveDomain(config.AppId);
+                }
                 return success;
             }
             return false;
