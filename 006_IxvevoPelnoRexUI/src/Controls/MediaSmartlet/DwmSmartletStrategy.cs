@@ -511,9 +511,13 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
                                                                                                                                                    {
                                                                                                                                                        _contextExeuctionMgr.SyncInvoke(ContextExecutionMgr.DispatchType.UI, () =>
                                                                                                                                                                                                                              {
-                                                                                                                                                                                                                                 // This reflection call needs the source type to have
+                                                                                                                                                                                                                                 // The value is written back only when the source type has
                                                                                                                                                                                                                                  // a public CommandParameter property with a setter.
-                                                                                                                                                                                                                                 e.OriginalSource.GetType().GetProperty("CommandParameter").SetValue(e.OriginalSource, result, null);
+                                                                                                                                                                                                                                 var commandParameterProperty = e.OriginalSource.GetType().GetProperty("CommandParameter");
+                                                                                                                                                                                                                                 if (commandParameterProperty != null)
+                                                                                                                                                                                                                                 {
+                                                                                                                                                                                                                                     commandParameterProperty.SetValue(e.OriginalSource, result, null);
+                                                                                                                                                                                                                                 }
                                                                                                                                                                                                                                  Console.Write("External library returned : " + result);
                                                                                                                                                                                                                              });
                                                                                                                                                    });
@@ -552,9 +556,9 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
                                                                                                   if (Win32.GetWindowRect(_targetWindowHandle, out rc))
                                                                                                   {
                                                                                                       // For example, an 800×600 target and a smartlet
-                                                                                                      // Width of 400 with a DpiCoefficient.X of 1 give
+                                                                                                      // Width of 400 give
                                                                                                       // Height = 600 / 800 × 400 = 300.
-                                                                                                      _smartlet.Height = (double)rc.Height / (double)rc.Width * _smartlet.Width * DpiCoefficient.X;
+                                                                                                      _smartlet.Height = (double)rc.Height / (double)rc.Width * _smartlet.Width;
                                                                                                       if (_dwmContainer == null)
                                                                                                       {
                                                                                                           _dwmContainer = TryFindElementWithName(DwmContainerName) as Decorator;
@@ -566,7 +570,10 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
                                                                                                   _dwmIntialized = _dwmInfoCtrl.Initialize(_mainWindowHandle, _targetWindowHandle);
                                                                                                   // DwmRemove sets this back to 1. It is also 1 when
                                                                                                   // no target window is found.
-                                                                                                  _smartlet.Opacity = 0.1;
+                                                                                                  if (_dwmIntialized)
+                                                                                                  {
+                                                                                                      _smartlet.Opacity = 0.1;
+                                                                                                  }
                                                                                               }
                                                                                           }
                                                                                           else
