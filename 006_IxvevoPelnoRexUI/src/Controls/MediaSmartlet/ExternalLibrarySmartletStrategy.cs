@@ -68,13 +68,14 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
             // returned.
             this.contextExecutionMgr.SyncInvoke(ContextExecutionMgr.DispatchType.External, () =>
                 {
-                    // The controller is created once, and its OnExecute handler is attached only
-                    // at creation. Repeated Register calls therefore never add a second handler.
+                    // The controller is created once. Its OnExecute handler is detached before it
+                    // is attached, so repeated Register calls never add a second handler.
                     if (null == _controllerImpl)
                     {
                         _controllerImpl = new ControllerImpl();
-                        _controllerImpl.OnExecute += ControllerImplOnExecute;
                     }
+                    _controllerImpl.OnExecute -= ControllerImplOnExecute;
+                    _controllerImpl.OnExecute += ControllerImplOnExecute;
                     ret = _controllerImpl.Register(sender, config);
                 }
             );
@@ -255,7 +256,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
             FrameworkElement ret = _smartlet.FindName(elementName) as System.Windows.FrameworkElement;
             if (null == ret)
             {
-                FrameworkElement child = VisualTreeHelper.GetChild(_smartlet, 0) as FrameworkElement;
+                FrameworkElement child = VisualTreeHelper.GetChildrenCount(_smartlet) > 0 ? VisualTreeHelper.GetChild(_smartlet, 0) as FrameworkElement : null;
                 if (null != child)
                 {
                     ret = child.FindName(elementName) as FrameworkElement;
