@@ -166,7 +166,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
                 // May return a path other than ImageFile when the old image could not be deleted.
                 // Returns empty when there are no strokes or no ImageFile.
                 string bitmapFilename = CreateImageFromStrokes(ImageFile, strokes);
-                var isTempFile = false;
+                var isTempFile = bitmapFilename != ImageFile;
 
                 // just grab the first strip
                 if (!string.IsNullOrEmpty(bitmapFilename))
@@ -453,7 +453,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
             }
 
             // Clean up our ink strokes file name.
-            using (FileStream fs = new FileStream(existingInkFile, FileMode.OpenOrCreate, FileAccess.Write))
+            using (FileStream fs = new FileStream(existingInkFile, FileMode.Create, FileAccess.Write))
             {
                 strokes.Save(fs);
                 fs.Close();
