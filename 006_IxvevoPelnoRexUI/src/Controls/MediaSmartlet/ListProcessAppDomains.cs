@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
+using System.Threading;
 
 namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet {
 	/// <summary>
@@ -13,7 +14,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet {
 
         public static AppDomain CreateDomain(string domainAppName, AppDomainSetup ads) {            
             if (_domainList == null) {
-                _domainList = new Dictionary<string, AppDomain>();               
+                Interlocked.CompareExchange(ref _domainList, new Dictionary<string, AppDomain>(), null);
             }
             lock (_domainList) {
                 if (!_domainList.ContainsKey(domainAppName)) {
