@@ -182,6 +182,11 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
                 _smartlet.CommandBindings.Remove(_previousCommandBinding);
                 _smartlet.CommandBindings.Remove(_nextCommandBinding);
             }
+            if (_moveTimer != null)
+            {
+                _moveTimer.Stop();
+                _moveTimer.Tick -= MoveTimer_Tick;
+            }
         }
 
         #endregion
@@ -214,6 +219,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                return;
             }
 
             // Files found in DirectoryPath are appended to photos already listed in the XML.
@@ -406,6 +412,11 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
             {
                 _mediaState = MediaState.Stop;
             }
+            if (_moveTimer != null && _moveTimer.IsEnabled)
+            {
+                _moveTimer.Stop();
+            }
+            RefreshVisualState();
         }
 
         internal void Play()
@@ -452,6 +463,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
         internal void Next()
         {
             // Wraps from the last photo to 0. On an empty list the index ends at 0.
+            if (PhotoCollection == null) return;
             if (++PhotoCollection.CurrentIndex >= PhotoCollection.Count)
             {
                 PhotoCollection.CurrentIndex = 0;
@@ -469,6 +481,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
         {
             // Wraps from 0 to the last photo. On an empty list it becomes -1, which
             // PrepareNextPhoto resets to 0.
+            if (PhotoCollection == null) return;
             if (--PhotoCollection.CurrentIndex < 0)
             {
                 PhotoCollection.CurrentIndex = PhotoCollection.Count - 1;
