@@ -129,7 +129,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
             if (_list.ContainsKey(filePath.ToLower()))
             {
                 MainAppProxyImpl mAppProxy = _list[filePath.ToLower()];
-                mAppProxy.IndirectDelete();
+                Application.Current.Dispatcher.Invoke((Action)(() => mAppProxy.IndirectDelete()));
             }
         }
         private FileSystemWatcher _watcher;
@@ -442,7 +442,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
                     {
                         // The reader is created here but consumed on the dispatcher, because WPF
                         // elements built from XAML belong to the UI thread.
-                        XmlReader reader = XmlReader.Create(config.XamlFile);
+                        using (XmlReader reader = XmlReader.Create(config.XamlFile))
                         Application.Current.Dispatcher.Invoke((Action)(() =>
                         {
                             try
@@ -666,7 +666,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.MediaSmartlet
             if (mAppProxy != null)
             {
                 mAppProxy.OnSmartletMessage -= MainAppProxyOnSmartletMessage;
-                mAppProxy.OnDeleteSmartlet -= RemoveSmartlet;
+                mAppProxy.OnDeleteSmartlet -= MainAppProxyOnDeleteSmartlet;
                 if (mAppProxy.Adaptor != null &&
                     mAppProxy.Adaptor.Config != null &&
                     !String.IsNullOrEmpty(mAppProxy.Adaptor.Config.FilePath) &&
