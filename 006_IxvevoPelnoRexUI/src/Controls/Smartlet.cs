@@ -107,6 +107,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
                 }
 	            
                 //Events
+	            smartlet.OnCanvasItemActionRequest -= SmartletOnCanvasItemActionRequest;
 	            smartlet.OnCanvasItemActionRequest += SmartletOnCanvasItemActionRequest;
 
                 if (smartlet.Actions != null)
