@@ -70,6 +70,22 @@ namespace Ixvevo.PelnoRex.UI.Controls
             // The item cannot take keyboard focus, so touching it does not pull focus away from
             // other elements.
             this.Focusable = false;
+            this.Loaded += new RoutedEventHandler(SmartletContent_Loaded);
+            this.Unloaded += new RoutedEventHandler(SmartletContent_Unloaded);
+        }
+
+        private void SmartletContent_Loaded(object sender, RoutedEventArgs e)
+        {
+            CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
+            if (_enablePositionEvent)
+            {
+                CompositionTarget.Rendering += new EventHandler(CompositionTarget_Rendering);
+            }
+        }
+
+        private void SmartletContent_Unloaded(object sender, RoutedEventArgs e)
+        {
+            CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
         }
 
         public TsActions Actions
@@ -317,13 +333,10 @@ namespace Ixvevo.PelnoRex.UI.Controls
             }
             set
             {
-                if (value)
+                CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
+                if (value && this.IsLoaded)
                 {
                     CompositionTarget.Rendering += new EventHandler(CompositionTarget_Rendering);
-                }
-                else
-                {
-                    CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
                 }
                 _enablePositionEvent = value;
             }
