@@ -37,7 +37,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
 			}
 			else
 			{
-				result = Stretch.Uniform;
+				result = Stretch.None;
 			}
 			return result;
 		}
