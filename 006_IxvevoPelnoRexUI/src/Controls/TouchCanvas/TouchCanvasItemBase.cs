@@ -72,7 +72,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCanvas
 
         private static void IsCanvasItemsHostPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (!(bool)e.NewValue)
+            if ((bool)e.NewValue)
             {
                 // The host records itself here, and inheritance carries that value down to every
                 // item inside it.
