@@ -20,6 +20,9 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCanvas
         /// </summary>
         public static readonly DependencyProperty AnimatedCanvasItemLeftProperty;
 
+        private object _unloadedContent;
+        private bool _wasUnloaded;
+
         static TouchCanvasItemContainer()
         {
             AnimatedCanvasItemLeftProperty = DependencyProperty.Register(
@@ -80,6 +83,16 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCanvas
             // Added on Loaded and removed on Unloaded, so a container that is loaded again gets
             // the handler back.
             this.AddPropertyChangedHandler(ContentProperty, ContentPropertyChanged);
+            if (_wasUnloaded)
+            {
+                _wasUnloaded = false;
+                SetHorizontalPositionBinding();
+                if (Content == null)
+                    Content = _unloadedContent;
+                else
+                    SetCanvasItemInfoBinding();
+                _unloadedContent = null;
+            }
         }
 
         void CanvasItemContainer_Unloaded(object sender, RoutedEventArgs e)
@@ -87,6 +100,8 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCanvas
             // Detaches this container from the model's Left, Top and IsPinned before the content
             // is dropped.
             BindingOperations.ClearAllBindings(this);
+            _unloadedContent = Content;
+            _wasUnloaded = true;
             Content = null;
 
             // Removed only after Content is set to null. The handler still runs for that change
