@@ -97,12 +97,19 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
         void TouchCarousel_Unloaded(object sender, RoutedEventArgs e) {
             RemoveHandler(DragRegion.DragRegionTearOutEvent, new DragRegionTearOutEventHandler(DragRegionTornOut));
 
+            _isAutoScrolling = false;
+            _autoScrollTimer.Stop();
+
             if (_tileDraggingWindow != null) {
                 _tileDraggingWindow.LocationChanged -= TileDraggingWindowLocationChanged;
-                _tileDraggingWindow.Close();
+                _tileDraggingWindow.Hide();
             }
-            Unloaded -= TouchCarousel_Unloaded;
-            Loaded -= TouchCarousel_Loaded;
+            if (_draggedTile != null) {
+                _draggedTile.OnDraggedTileDropped -= DraggedTileDropped;
+            }
+            if (_adornerLayer != null && _adorner != null) {
+                _adornerLayer.Remove(_adorner);
+            }
         }
 
         /// <summary>
@@ -114,6 +121,18 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
         }
 
         private void TouchCarousel_Loaded(object sender, RoutedEventArgs e) {
+            // Reattach the handlers that Unloaded detached.
+            RemoveHandler(DragRegion.DragRegionTearOutEvent, new DragRegionTearOutEventHandler(DragRegionTornOut));
+            AddHandler(DragRegion.DragRegionTearOutEvent, new DragRegionTearOutEventHandler(DragRegionTornOut));
+            if (_tileDraggingWindow != null) {
+                _tileDraggingWindow.LocationChanged -= TileDraggingWindowLocationChanged;
+                _tileDraggingWindow.LocationChanged += TileDraggingWindowLocationChanged;
+            }
+            if (_draggedTile != null) {
+                _draggedTile.OnDraggedTileDropped -= DraggedTileDropped;
+                _draggedTile.OnDraggedTileDropped += DraggedTileDropped;
+            }
+
             // Add the drop adorner.
             _adorner = new TouchCarouselDropAdorner(this) { IsHitTestVisible = false };
             _adornerLayer = AdornerLayer.GetAdornerLayer(this);
@@ -177,6 +196,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
             }
             // Every carousel subscribes to the shared window, so each one sees every move. Each
             // carousel hit-tests on its own to decide whether it shows the marker.
+            _tileDraggingWindow.LocationChanged -= TileDraggingWindowLocationChanged;
             _tileDraggingWindow.LocationChanged += TileDraggingWindowLocationChanged;
 
             // Create dragged tile (for dragging functionality)
@@ -190,6 +210,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
             }
 
             // Hook up event handler
+            _draggedTile.OnDraggedTileDropped -= DraggedTileDropped;
             _draggedTile.OnDraggedTileDropped += DraggedTileDropped;
             // Every carousel also subscribes to the drop, so DraggedTileDropped runs on all of
             // them. The IsVisible check there filters this.
@@ -493,12 +514,18 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
                 if (hit != null) {
                     insertionTile = hit.VisualHit.TryFindParent<TouchCarouselTile>();
                 }
-                if (insertionTile != null) {
-                    object containingObjectInsertionTile = ItemContainerGenerator.ContainerFromItem(insertionTile.HostedApplicationInfo);
-                    int insertionIndex = ItemContainerGenerator.IndexFromContainer((DependencyObject)containingObjectInsertionTile);
+                if (insertionTile != null
+                    || (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic
+                        && UserInterfaceOverridesAndCustomizations.CarouselRowMode == CarouselRowMode.Three
+                        && ItemsSource is ListCollectionView
+                        && Items.Count == 0
+                        && pt.X >= 0 && pt.X <= ActualWidth
+                        && pt.Y >= 0 && pt.Y <= ActualHeight)) {
+                    object containingObjectInsertionTile = (insertionTile != null) ? ItemContainerGenerator.ContainerFromItem(insertionTile.HostedApplicationInfo) : null;
+                    int insertionIndex = (insertionTile != null) ? ItemContainerGenerator.IndexFromContainer((DependencyObject)containingObjectInsertionTile) : 0;
 
                     // If the mouse is on the right side of the insertion tile
-                    if (Mouse.GetPosition(insertionTile).X > insertionTile.ActualWidth / 2.0) {
+                    if (insertionTile != null && Mouse.GetPosition(insertionTile).X > insertionTile.ActualWidth / 2.0) {
                         insertionIsRight = true;
                         insertionIndex++;
                     }
@@ -527,9 +554,13 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
                         var source = (ListCollectionView)ItemsSource;
                         var listCollection = (ObservableCollection<HostedApplicationInfo>)source.SourceCollection;
 
-                        // The insert position was computed before the removal, against the list
-                        // that still contained the moved item.
+                        // The insert position was computed against the list that still contained
+                        // the moved item, so it is shifted back when the item came before it.
+                        int sourceIndex = listCollection.IndexOf(sourceInfo);
                         listCollection.Remove(sourceInfo);
+                        if (sourceIndex >= 0 && sourceIndex < insertionIndex) {
+                            insertionIndex--;
+                        }
                         listCollection.Insert(insertionIndex, sourceInfo);
                     } else if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic && UserInterfaceOverridesAndCustomizations.CarouselRowMode == CarouselRowMode.Three) {
                         if (ItemsSource is ListCollectionView// Don't accept drops if the source collection is null
@@ -579,7 +610,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
                         }
                     }
 
-                    // Raised only when the drop landed on a tile of this carousel.
+                    // Raised only when the drop landed on a tile of this carousel or on its empty row.
                     RaiseEvent(new RoutedEventArgs(MultiCarouselDraggedItemDroppedEvent));
                 }
 
