@@ -130,6 +130,8 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel
 
         private readonly Collection<Rect> _childRects = new Collection<Rect>();
 
+        private Size _panelSize;
+
         public TouchCarouselPanel()
         {
             ScrollCoefficient = 1.0/140.0;
@@ -138,8 +140,8 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel
 
 
         /// <summary>
-        /// The child rects are computed here and cached for ArrangeOverride, which reads them by
-        /// index. The desired size is always one full item, whatever the available size.
+        /// The child rects are computed here to measure the children and are recomputed by index in
+        /// ArrangeOverride against the final size. The desired size is always one full item, whatever the available size.
         /// </summary>
         protected override Size MeasureOverride(Size availableSize)
         {
@@ -154,10 +156,12 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel
 
         protected override Size ArrangeOverride(Size finalSize)
         {
+            _panelSize = finalSize;
             for (int index = 0; index < InternalChildren.Count; index++)
             {
                 // Adding or removing a child invalidates measure, so the cached list has one rect
                 // per child by the time arrange runs.
+                _childRects[index] = GetChildRect(index, InternalChildren[index], InternalChildren.Count);
                 InternalChildren[index].Arrange(_childRects[index]);
             }
 
@@ -217,12 +221,12 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel
                  GetCarouselRowMode(this) == CarouselRowMode.One))
                 OffsetPoint.X = (PennerDoubleAnimation.QuadEaseInOut(halfWidth + distance,(double)0,
                                                                      (double) GetMaxVisibleItems(this),
-                                                                     (double) GetMaxVisibleItems(this))*ActualWidth/
+                                                                     (double) GetMaxVisibleItems(this))*_panelSize.Width/
                                  GetMaxVisibleItems(this));
             else
                 OffsetPoint.X = (PennerDoubleAnimation.Linear(halfWidth + distance,(double)0,
                                                               (double) GetMaxVisibleItems(this),
-                                                              (double) GetMaxVisibleItems(this))*ActualWidth/
+                                                              (double) GetMaxVisibleItems(this))*_panelSize.Width/
                                  GetMaxVisibleItems(this));
             // Scale is 1 at the centre and falls to 0 at halfWidth. Farther items can get a value
             // of zero or below, which the size step handles.
@@ -255,15 +259,15 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel
                 else
                     szTemp = new Size(0, 0);
                 OffsetPoint.X -= szTemp.Width/2;
-                // Centres the item on X and vertically in the panel. With ActualHeight 300 and an
+                // Centres the item on X and vertically in the panel. With a panel height of 300 and an
                 // item 140 high, Y is 80.
-                OffsetPoint.Y -= szTemp.Height/2 - ActualHeight/2;
+                OffsetPoint.Y -= szTemp.Height/2 - _panelSize.Height/2;
             }
             else
             {
                 szTemp = new Size(GetMaxItemWidth(this), GetMaxItemHeight(this));
                 OffsetPoint.X -= szTemp.Width/2;
-                OffsetPoint.Y -= szTemp.Height/2 - ActualHeight/2;
+                OffsetPoint.Y -= szTemp.Height/2 - _panelSize.Height/2;
             }
 
             return new Rect(OffsetPoint, szTemp);
