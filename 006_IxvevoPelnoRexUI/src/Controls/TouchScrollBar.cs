@@ -42,6 +42,9 @@ namespace Ixvevo.PelnoRex.UI.Controls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
+            MouseLeftButtonDown -= TouchScrollBar_MouseLeftButtonDown;
+            MouseLeftButtonUp -= TouchScrollBar_MouseLeftButtonUp;
+            MouseMove -= TouchScrollBar_MouseMove;
             MouseLeftButtonDown += TouchScrollBar_MouseLeftButtonDown;
             MouseLeftButtonUp += TouchScrollBar_MouseLeftButtonUp;
             MouseMove += TouchScrollBar_MouseMove;
@@ -99,7 +102,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
             if (translateTransform == null)
                 return;
             // Fraction of the range: 0 at Minimum, 1 at Maximum. Horizontal bars reverse it.
-            double normalizedGlowPosition = (Value - Minimum)/(Maximum - Minimum);
+            double normalizedGlowPosition = Maximum > Minimum ? (Value - Minimum)/(Maximum - Minimum) : 0;
             if (Orientation == Orientation.Horizontal)
                 normalizedGlowPosition = 1 - normalizedGlowPosition;
             translateTransform.Y = normalizedGlowPosition;
