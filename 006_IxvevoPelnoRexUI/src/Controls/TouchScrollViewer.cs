@@ -129,6 +129,9 @@ namespace Ixvevo.PelnoRex.UI.Controls
         {
             base.OnApplyTemplate();
 
+            PreviewMouseDown -= TouchRegion_PreviewMouseDown;
+            PreviewMouseUp -= TouchRegion_PreviewMouseUp;
+            PreviewMouseMove -= TouchRegion_PreviewMouseMove;
             PreviewMouseDown += TouchRegion_PreviewMouseDown;
             PreviewMouseUp += TouchRegion_PreviewMouseUp;
             PreviewMouseMove += TouchRegion_PreviewMouseMove;
