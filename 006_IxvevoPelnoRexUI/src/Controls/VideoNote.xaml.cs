@@ -57,7 +57,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
 
         private DispatcherTimer _connectionTimer;
         /// <summary>
-        /// Set once when the control is created; TimeConnected is measured from this moment.
+        /// Set when recording starts; TimeConnected is measured from this moment.
         /// </summary>
         private DateTime _startTime = DateTime.Now;
         private FilterInfo _selectedMoniker;
@@ -68,8 +68,8 @@ namespace Ixvevo.PelnoRex.UI.Controls
             set { SetValue(SelectedImagesProperty, value); }
         }
         /// <summary>
-        /// The default collection is built once at registration, so every VideoNote that doesn't
-        /// set its own shares the same instance.
+        /// The default collection is built once at registration, so each VideoNote sets its own
+        /// instance in its constructor.
         /// </summary>
         public static readonly DependencyProperty SelectedImagesProperty =
             DependencyProperty.Register("SelectedImages", typeof(ObservableCollection<BitmapSource>), typeof(VideoNote), new UIPropertyMetadata(new ObservableCollection<BitmapSource>()));
@@ -81,6 +81,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
         public VideoNote()
         {
             Visibility = Visibility.Collapsed;
+            SelectedImages = new ObservableCollection<BitmapSource>();
             InitializeComponent();
             // Checked only once, at construction, so a camera plugged in later won't reveal the
             // button.
@@ -162,6 +163,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
             RecordButton.Visibility = Visibility.Collapsed;
             StopButton.Visibility = Visibility.Visible;
             RecordGlowLight.Visibility = Visibility.Visible;
+            _startTime = DateTime.Now;
             _connectionTimer.Start();
         }
 
@@ -169,6 +171,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
         {
             // This relies on SelectedWebcam being set. Hidden, unlike Collapsed, keeps the
             // control's layout space.
+            _connectionTimer.Stop();
             SelectedWebcam.MonikerString = "";
             Visibility = Visibility.Hidden;
         }
@@ -176,6 +179,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
         private void StopButton_Click(object sender, RoutedEventArgs e)
         {
             //stop progress bar
+            _connectionTimer.Stop();
             StopButton.Visibility = Visibility.Collapsed;
             RecordAgainButton.Visibility = Visibility.Visible;
             SaveButton.Visibility = Visibility.Visible;
