@@ -42,7 +42,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
                 _actualSource = value; 
 
                 // get the input file name
-                if (!string.IsNullOrEmpty(_actualSource.OriginalString))
+                if (_actualSource != null && !string.IsNullOrEmpty(_actualSource.OriginalString))
                 {
                     // convert to full path name
                     string smartletsFullFileName = TsUtility.ConvertToFullPath(
@@ -147,7 +147,7 @@ namespace Ixvevo.PelnoRex.UI.Controls
         {
             // only when the changed file is the input file
             // doRefresh
-            if (string.Compare(
+            if (_actualSource != null && string.Compare(
                     e.FullPath,
                     _actualSource.OriginalString,
                     true) == 0)
@@ -190,7 +190,9 @@ namespace Ixvevo.PelnoRex.UI.Controls
                 }
 
                 // actual loading of document
-                LoadDocument();
+                XmlDocument doc = new XmlDocument();
+                doc.Load(_actualSource.OriginalString);
+                this.Document = doc;
                 
                 // refresh method from XmlDataProvider
                 this.Refresh();
