@@ -29,6 +29,12 @@ namespace Ixvevo.PelnoRex.UI.Utility
             if (fe == null)
                 return;
 
+            if (!(bool)e.NewValue)
+            {
+                fe.ClearValue(FrameworkElement.LayoutTransformProperty);
+                return;
+            }
+
             double XCoefficient = DpiCoefficient.X;
             double YCoefficient = DpiCoefficient.Y;
 
