@@ -311,11 +311,18 @@ namespace Ixvevo.PelnoRex.UI.Utility
 		/// <returns></returns>
 		public static FrameworkElement TryFindChild( this DependencyObject element, string name )
 		{
-			// Only the first child is followed at each level, so named elements on other branches
-			// are not found. Each visited element is cast to FrameworkElement.
-			if( ( ( FrameworkElement )element ).Name == name )
-				return ( FrameworkElement )element;
-			return VisualTreeHelper.GetChildrenCount( element ) > 0 ? TryFindChild( VisualTreeHelper.GetChild( element, 0 ), name ) : null;
+			// Children are searched depth-first in child order, so named elements on every branch
+			// are found. Visuals that are not FrameworkElements are searched through but never match.
+			var frameworkElement = element as FrameworkElement;
+			if( frameworkElement != null && frameworkElement.Name == name )
+				return frameworkElement;
+			for( int i = 0; i < VisualTreeHelper.GetChildrenCount( element ); i++ )
+			{
+				var found = TryFindChild( VisualTreeHelper.GetChild( element, i ), name );
+				if( found != null )
+					return found;
+			}
+			return null;
 		}
 
 		public static T TryFindFirstChild<T>( this DependencyObject element ) where T : DependencyObject
@@ -344,16 +351,16 @@ namespace Ixvevo.PelnoRex.UI.Utility
 		public static int GetIndexOfItemAtPoint( this ItemsControl listbox, GetPositionDelegate getPosition )
 		{
 			// Returns the index of the item under the position. With items but no hit it returns
-			// Items.Count, and with no items it returns -1. Containers must be realized
-			// ListBoxItems, because ContainerFromIndex returns null for items without a generated
-			// container.
+			// Items.Count, and with no items it returns -1. Containers must be ListBoxItems, and
+			// items without a generated container are skipped, because ContainerFromIndex returns
+			// null for them.
 			int returnValue = -1;
 			bool isAtEnd = false;
 			for( int i = 0; i < listbox.Items.Count; i++ )
 			{
 				isAtEnd = true;
 				var item = ( ListBoxItem )listbox.ItemContainerGenerator.ContainerFromIndex( i );
-				if( item.IsMouseOverTarget( getPosition ) )
+				if( item != null && item.IsMouseOverTarget( getPosition ) )
 				{
 					returnValue = i;
 					isAtEnd = false;
