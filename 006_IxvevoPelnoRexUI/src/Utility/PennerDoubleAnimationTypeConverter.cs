@@ -18,7 +18,7 @@ namespace Ixvevo.PelnoRex.UI.Utility
 
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            return (destinationType == typeof(Enum));
+            return (destinationType == typeof(string) || destinationType == typeof(Enum));
         }
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
