@@ -59,12 +59,12 @@ namespace Ixvevo.PelnoRex.UI.Model.Messages
         public DateTime Expiration { get; set; }
 
         /// <summary>
-        /// Title and Content start empty rather than null, and Id is Guid.Empty since only this
-        /// constructor assigns it.
+        /// Title and Content start empty rather than null, and Id is a new guid assigned only by
+        /// this constructor.
         /// </summary>
         public AlertMessage()
         {
-            Id = Guid.Empty;
+            Id = Guid.NewGuid();
             Title = String.Empty;
             Content = String.Empty;
             Priority = AlertPriority.Low;
