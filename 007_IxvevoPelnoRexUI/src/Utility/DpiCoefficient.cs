@@ -45,8 +45,8 @@ namespace Ixvevo.PelnoRex.UI.Utility
 
                 if (ps != null)
                 {
-                    _scale.X = ps.CompositionTarget.TransformToDevice.M22;
-                    _scale.Y = ps.CompositionTarget.TransformToDevice.M11;
+                    _scale.X = ps.CompositionTarget.TransformToDevice.M11;
+                    _scale.Y = ps.CompositionTarget.TransformToDevice.M22;
 
                     _initalized = true;
                 }
