@@ -451,10 +451,10 @@ namespace ixvevo.SmartCenter.AmsConfig
                         if (tmp.Length > 1)
                         {
                             string name = tmp[0];
-                            // uint.Parse runs before the emptiness check, so an empty or
-                            // non-numeric id throws out of this method.
-                            uint resid = uint.Parse(tmp[1].Trim(new char[] { '-', ' ' }));
-                            if (!String.IsNullOrEmpty(name) && !String.IsNullOrEmpty(tmp[1]))
+                            // An empty or non-numeric id skips the lookup, keeping the
+                            // name chosen so far.
+                            uint resid;
+                            if (!String.IsNullOrEmpty(name) && !String.IsNullOrEmpty(tmp[1]) && uint.TryParse(tmp[1].Trim(new char[] { '-', ' ' }), out resid))
                             {
                                 string localizedDisplayName = StringResourceLoader.GetSystemString(name, resid);
                                 if (!string.IsNullOrEmpty(localizedDisplayName))
