@@ -104,7 +104,16 @@ namespace ixvevo.SmartCenter.AmsConfig
                     {
                         // The original is deleted only after the copy has succeeded, so a failed
                         // copy never loses the source.
-                        File.Delete(originalFile);
+                        try
+                        {
+                            File.Delete(originalFile);
+                        }
+                        catch (IOException)
+                        {
+                            // The source is still in place, so the new copy is removed again.
+                            File.Delete(path);
+                            throw;
+                        }
                     }
                     return path;
                 }
