@@ -1,7 +1,7 @@
 /*
  * Shows a live DWM thumbnail of one application window inside a host window. Initialize only
  * records the host and source window handles. ShowDWMWindow registers the thumbnail on its first
- * call, or again when the cached handle is both closed and invalid, and then
+ * call, or again when the cached handle is closed or invalid, and then
  * RenderThumbForSingleDisplay sets its visibility, opacity and destination rectangle.
  * RemoveDWMWindow closes the registration and clears both handles, so Initialize must be called
  * again before the thumb can be shown. Each public step catches its own exceptions and only traces
@@ -137,9 +137,9 @@ namespace ixvevo.SmartCenter.AppManagement
           bool register = false;
           if (this.thisDwmThumb != null)
           {
-            // A cached handle is registered anew only when it reports both closed and invalid;
+            // A cached handle is registered anew when it reports closed or invalid;
             // otherwise it is reused as is.
-            if (this.thisDwmThumb.IsClosed && this.thisDwmThumb.IsInvalid)
+            if (this.thisDwmThumb.IsClosed || this.thisDwmThumb.IsInvalid)
             {
               register = true;
 
