@@ -50,6 +50,9 @@ namespace ixvevo.SmartCenter.AppManagement
 		[DllImport("gdi32.dll", EntryPoint = "BitBlt")]
 		private static extern bool BitBlt(nint hdcDst, int xDst, int yDst, int cx, int cy, nint hdcSrc, int xSrc, int ySrc, uint ulRop);
 
+		[DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+		private static extern bool DeleteObject(nint hObject);
+
 		/// <summary>
 		/// Must be assigned before StartApplication, CloseApplication or RemoveFromTaskbar, which
 		/// dereference it directly.
@@ -138,8 +141,9 @@ namespace ixvevo.SmartCenter.AppManagement
 			
             if (Ams.IsHostedApp)
             {
-				// The lock taken under the display name is released only in
-				// AcquireProcessMainWindowHandle, once a window has been found.
+				// The lock taken under the display name is released in
+				// AcquireProcessMainWindowHandle once a window has been found, or when the
+				// process is gone without producing one.
 				ForegroundLockManager.LockForeground(Ams.DisplayName);
             }
 
@@ -167,9 +171,14 @@ namespace ixvevo.SmartCenter.AppManagement
                         aTimer.Elapsed += (sender, e) =>
                                           {
                                               aTimer.Enabled = false;
-                                              if (_procManager != null && _procManager.CurrentProcess != null && !_procManager.CurrentProcess.HasExited && !AcquireProcessMainWindowHandle())
+                                              bool processAlive = _procManager != null && _procManager.CurrentProcess != null && !_procManager.CurrentProcess.HasExited;
+                                              if (processAlive && !AcquireProcessMainWindowHandle())
                                               {
                                                   aTimer.Enabled = true;
+                                              }
+                                              else if (!processAlive)
+                                              {
+                                                  ForegroundLockManager.UnlockForeground(Ams.DisplayName);
                                               }
                                               if (!(aTimer.Enabled))
                                               {
@@ -178,7 +187,15 @@ namespace ixvevo.SmartCenter.AppManagement
                                           };
                         aTimer.Enabled = true;
                     }
+                    else if (Ams.IsHostedApp)
+                    {
+                        ForegroundLockManager.UnlockForeground(Ams.DisplayName);
+                    }
                 }
+            }
+            else if (Ams.IsHostedApp)
+            {
+                ForegroundLockManager.UnlockForeground(Ams.DisplayName);
             }
 
             // A process that already ended during launch is reported straight away with a
@@ -465,9 +482,16 @@ namespace ixvevo.SmartCenter.AppManagement
 						}
 
 						nint hBitmap = bmp.GetHbitmap();
-						bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(
-							hBitmap, IntPtr.Zero, Int32Rect.Empty,
-							BitmapSizeOptions.FromEmptyOptions());
+						try
+						{
+							bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(
+								hBitmap, IntPtr.Zero, Int32Rect.Empty,
+								BitmapSizeOptions.FromEmptyOptions());
+						}
+						finally
+						{
+							DeleteObject(hBitmap);
+						}
 
 						g.Dispose();
 					}
