@@ -525,7 +525,7 @@ namespace ixvevo.SmartCenter.AmsConfig
         }
 
         // Visible entries get their CollectionIndex set to the running position i.
-        if (temp.CollectionIndex != i)
+        else if (temp.CollectionIndex != i)
         {
           temp.CollectionIndex = i;
         }
