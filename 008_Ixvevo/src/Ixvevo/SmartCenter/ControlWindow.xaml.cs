@@ -631,8 +631,11 @@ namespace ixvevo.SmartCenter
         {
             if (!inLandScapeMode)
             {
-                bDisplayRotated = true;
-                DisableHostingApplications();
+                if (!bDisplayRotated)
+                {
+                    bDisplayRotated = true;
+                    DisableHostingApplications();
+                }
             }
             else
             {
