@@ -153,6 +153,7 @@ namespace ixvevo.SmartCenter.Controls {
 
             // The watcher and the initial folder scan start in Alert_Loaded rather than here.
             this.Loaded += new RoutedEventHandler(Alert_Loaded);
+            this.Unloaded += new RoutedEventHandler(Alert_Unloaded);
             this.PreviewMouseUp += new MouseButtonEventHandler(Alert_PreviewMouseUp);
         }
 
@@ -179,7 +180,7 @@ namespace ixvevo.SmartCenter.Controls {
 
                 // The folder sits under the user's local application data and is created if
                 // absent, since FileSystemWatcher.Path rejects a directory that does not exist.
-                string path = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Path.DirectorySeparatorChar, "MellaDor\\PelnoRex\\SmartCenter 2.0", Path.DirectorySeparatorChar, "Messages");
+                string path = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Path.DirectorySeparatorChar, Lib.ApplicationInfo.directory, Path.DirectorySeparatorChar, "Messages");
                 while (!Directory.Exists(path)) { Directory.CreateDirectory(path); }
                 this._watcher = new FileSystemWatcher();
                 this._watcher.Path = path;
@@ -189,6 +190,7 @@ namespace ixvevo.SmartCenter.Controls {
                 this._watcher.Filter = "*.xml";
                 this._watcher.NotifyFilter = (NotifyFilters.FileName | NotifyFilters.LastWrite);
                 this._watcher.Changed += new FileSystemEventHandler(_watcher_Changed);
+                this._watcher.Created += new FileSystemEventHandler(_watcher_Changed);
                 this._watcher.Deleted += new FileSystemEventHandler(_watcher_Deleted);
                 this._watcher.Renamed += new RenamedEventHandler(_watcher_Renamed);
                 this._watcher.EnableRaisingEvents = true;
@@ -196,6 +198,19 @@ namespace ixvevo.SmartCenter.Controls {
                 // ChangeType All serves as a marker that makes OnMessage scan the whole folder
                 // instead of handling one file.
                 this.OnMessage(this, new FileSystemEventArgs(WatcherChangeTypes.All, string.Empty, string.Empty));
+            }
+            else if (this._watcher != null) {
+                this._watcher.EnableRaisingEvents = true;
+                // Files that came or went while unloaded are picked up by a fresh scan.
+                this._table.Clear();
+                this.OnMessage(this, new FileSystemEventArgs(WatcherChangeTypes.All, string.Empty, string.Empty));
+            }
+        }
+
+
+        private void Alert_Unloaded(object sender, RoutedEventArgs e) {
+            if (this._watcher != null) {
+                this._watcher.EnableRaisingEvents = false;
             }
         }
 
@@ -335,6 +350,7 @@ namespace ixvevo.SmartCenter.Controls {
                                 }
                             }
                             catch (FormatException) { }
+                            catch (ArgumentNullException) { }
                         }
                         catch (InvalidOperationException) { }
                         finally {
@@ -378,7 +394,7 @@ namespace ixvevo.SmartCenter.Controls {
             // dismissTime creates no timer, and the alert stays until dismissed.
             if (this._alertTimer != null) { _alertTimer.Dispose(); }
             if (dismissTime != TimeSpan.Zero) {
-                TimerCallback callback = new TimerCallback(DismissAlert);
+                TimerCallback callback = new TimerCallback(state => this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new TimerCallback(DismissAlert), state));
                 // The callback runs once after dismissTime on a thread-pool thread. The period,
                 // under one millisecond, disables repetition.
                 this._alertTimer = new Timer(callback, null, dismissTime, new TimeSpan(-1));
