@@ -83,7 +83,11 @@ namespace ixvevo.SmartCenter.Controls
 
         private void ColorPicker_Loaded(object sender, RoutedEventArgs e)
         {
-            LoadBitmap( 127 );
+            if (this.colorGamut.Source == null)
+            {
+                LoadBitmap( 127 );
+            }
+            TextBoxRGBValue.KeyUp-=new KeyEventHandler(TextBoxRGBValue_KeyUp);
             TextBoxRGBValue.KeyUp+=new KeyEventHandler(TextBoxRGBValue_KeyUp);
             TextBoxRGBValue.AcceptsTab = false;            
         }
