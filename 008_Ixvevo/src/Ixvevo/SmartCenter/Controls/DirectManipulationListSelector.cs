@@ -61,29 +61,12 @@ namespace ixvevo.SmartCenter.Controls
         }
 
         /// <summary>
-        /// These handlers are attached only in the constructor, so after this runs the control
-        /// ignores input, Loaded and Unloaded even if it is shown again.
+        /// Stops per-press frame polling. The handlers attached in the constructor stay attached,
+        /// so the control works again when it is shown again.
         /// </summary>
         private void DirectManipulationListSelector_Unloaded(object sender, RoutedEventArgs e)
         {
-            PreviewMouseLeftButtonDown -= DirectManipulationListSelector_MouseLeftButtonDown;
-            PreviewMouseLeftButtonUp -= DirectManipulationListSelector_MouseLeftButtonUp;
-            MouseWheel -= DirectManipulationListSelector_MouseWheel;
-
-            if (CompositionTarget_RenderingHandler != null && CompositionTarget_RenderingHandler.GetInvocationList().Length > 0)
-            {
-                foreach (var d in CompositionTarget_RenderingHandler.GetInvocationList())
-                {
-                    var handler = (EventHandler)d;
-                    CompositionTarget_RenderingHandler -= handler;
-                }
-            }
-
-            if (CompositionTarget_RenderingHandler != null)
-                CompositionTarget_RenderingHandler = null;
-
-            Loaded -= DirectManipulationListSelector_Loaded;
-            Unloaded -= DirectManipulationListSelector_Unloaded;
+            CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
 
             if (_potentialSelectedItem != null)
             {
@@ -188,6 +171,7 @@ namespace ixvevo.SmartCenter.Controls
             _moved = false;
             // The mouse position is polled every frame only between press and release, and the
             // release removes this subscription.
+            CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
             CompositionTarget.Rendering += CompositionTarget_RenderingHandler;
         }
 
@@ -236,6 +220,11 @@ namespace ixvevo.SmartCenter.Controls
 
         private void CompositionTarget_Rendering(object sender, EventArgs e)
         {
+            if (Mouse.LeftButton == MouseButtonState.Released)
+            {
+                CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
+                return;
+            }
             var position = Mouse.GetPosition(this);
             var diff = _startPosition - position;
             // Each axis is tested on its own against the threshold, which defaults to 8. For
