@@ -78,6 +78,7 @@ namespace ixvevo.SmartCenter.Controls
             // items.
             Background = new SolidColorBrush(Colors.Transparent);
             this.Unloaded += new RoutedEventHandler(DirectManipulationWrapPanel_Unloaded);
+            this.Loaded += new RoutedEventHandler(DirectManipulationWrapPanel_Loaded);
         }
 
         public double LocationOffset
@@ -146,6 +147,11 @@ namespace ixvevo.SmartCenter.Controls
             // handler added in the constructor.
             this.PreviewMouseLeftButtonDown -= new MouseButtonEventHandler(this.DirectManipulationWrapPanel_MouseLeftButtonDown);
             this.PreviewMouseLeftButtonUp -= new MouseButtonEventHandler(this.DirectManipulationWrapPanel_MouseLeftButtonUp);
+            // _handlerAssigned stays set, so Loaded resumes a loop that was still running.
+            if (_handlerAssigned && CompositionTarget_RenderingHandler != null)
+            {
+                CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
+            }
             if (CompositionTarget_RenderingHandler != null)
             {
                 if (CompositionTarget_RenderingHandler.GetInvocationList().Length > 0)
@@ -160,6 +166,24 @@ namespace ixvevo.SmartCenter.Controls
             if (CompositionTarget_RenderingHandler != null)
             {
                 CompositionTarget_RenderingHandler = null;
+            }
+        }
+
+        void DirectManipulationWrapPanel_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Removing first keeps a single subscription when the handlers are still attached.
+            this.PreviewMouseLeftButtonDown -= new MouseButtonEventHandler(this.DirectManipulationWrapPanel_MouseLeftButtonDown);
+            this.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(this.DirectManipulationWrapPanel_MouseLeftButtonDown);
+            this.PreviewMouseLeftButtonUp -= new MouseButtonEventHandler(this.DirectManipulationWrapPanel_MouseLeftButtonUp);
+            this.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(this.DirectManipulationWrapPanel_MouseLeftButtonUp);
+            if (CompositionTarget_RenderingHandler == null)
+            {
+                CompositionTarget_RenderingHandler = new EventHandler(CompositionTarget_Rendering);
+            }
+            if (_handlerAssigned)
+            {
+                CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
+                CompositionTarget.Rendering += CompositionTarget_RenderingHandler;
             }
         }
 
@@ -192,12 +216,12 @@ namespace ixvevo.SmartCenter.Controls
             {
                 case Orientation.Horizontal:
 
-                    LocationOffset = (((SelectedIndex / _numColumns) * child.ActualHeight) + child.ActualHeight) - Math.Abs(TargetOffset) - ((FrameworkElement)Parent).ActualWidth;
+                    LocationOffset = ((FrameworkElement)Parent).ActualHeight - (((SelectedIndex / _numColumns) * child.ActualHeight) + child.ActualHeight);
 
                     break;
                 case Orientation.Vertical:
 
-                    LocationOffset = (((SelectedIndex / _numRows) * child.ActualWidth) + child.ActualWidth) - Math.Abs(TargetOffset) - ((FrameworkElement)Parent).ActualHeight;
+                    LocationOffset = ((FrameworkElement)Parent).ActualWidth - (((SelectedIndex / _numRows) * child.ActualWidth) + child.ActualWidth);
 
                     break;
             }
@@ -255,12 +279,9 @@ namespace ixvevo.SmartCenter.Controls
                             if (TargetOffset > 0)
                             {
                                 TargetOffset = 0;
-                            } else if (TargetOffset < (ActualHeight - (_numRows * _h)))
+                            } else if (TargetOffset < Math.Min(0, ActualHeight - (_numRows * _h)))
                             {
-                                TargetOffset = ActualHeight - (_numRows * _h);
-                            } else if (TargetOffset == 0)
-                            {
-                                TargetOffset = -_h;
+                                TargetOffset = Math.Min(0, ActualHeight - (_numRows * _h));
                             }
                         } else
                         {
@@ -274,9 +295,9 @@ namespace ixvevo.SmartCenter.Controls
                             if (TargetOffset > 0)
                             {
                                 TargetOffset = 0;
-                            } else if (TargetOffset < (ActualWidth - (_numColumns * _w)))
+                            } else if (TargetOffset < Math.Min(0, ActualWidth - (_numColumns * _w)))
                             {
-                                TargetOffset = ActualWidth - (_numColumns * _w);
+                                TargetOffset = Math.Min(0, ActualWidth - (_numColumns * _w));
                             }
                         } else
                         {
@@ -385,9 +406,9 @@ namespace ixvevo.SmartCenter.Controls
                             {
                                 LocationOffset -= LocationOffset * Inertia;
                             }
-                            else if (LocationOffset < ActualHeight - _numRows * _h - 0.05)
+                            else if (LocationOffset < Math.Min(0, ActualHeight - _numRows * _h) - 0.05)
                             {
-                                LocationOffset -= (LocationOffset - (ActualHeight - _numRows * _h)) * Inertia;
+                                LocationOffset -= (LocationOffset - Math.Min(0, ActualHeight - _numRows * _h)) * Inertia;
                             }
                             else
                             {
@@ -400,9 +421,9 @@ namespace ixvevo.SmartCenter.Controls
                             {
                                 LocationOffset -= LocationOffset * Inertia;
                             }
-                            else if (LocationOffset < ActualWidth - _numColumns * _w - 0.05)
+                            else if (LocationOffset < Math.Min(0, ActualWidth - _numColumns * _w) - 0.05)
                             {
-                                LocationOffset -= (LocationOffset - (ActualWidth - _numColumns * _w)) * Inertia;
+                                LocationOffset -= (LocationOffset - Math.Min(0, ActualWidth - _numColumns * _w)) * Inertia;
                             }
                             else
                             {
@@ -499,11 +520,11 @@ namespace ixvevo.SmartCenter.Controls
                     case Orientation.Horizontal:
                         // Panel width 1000 and _w 300 give 3 columns. With 10 children that makes
                         // ceil(10/3.0) = 4 rows.
-                        _numColumns = (int)(finalSize.Width / _w);
+                        _numColumns = Math.Max(1, (int)(finalSize.Width / _w));
                         _numRows = (int)Math.Ceiling((double)InternalChildren.Count / (double)_numColumns);
                         break;
                     case Orientation.Vertical:
-                        _numRows = (int)(finalSize.Height / _h);
+                        _numRows = Math.Max(1, (int)(finalSize.Height / _h));
                         _numColumns = (int)Math.Ceiling((double)InternalChildren.Count / (double)_numRows);
                         break;
                 }
