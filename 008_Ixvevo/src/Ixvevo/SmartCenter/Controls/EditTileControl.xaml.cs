@@ -48,8 +48,10 @@ namespace ixvevo.SmartCenter.Controls
             ButtonOK.Click += ButtonOK_Click;
             ButtonCancel.Click += ButtonCancel_Click;
 
+            // The handlers stay attached while the control is unloaded: they are on its own
+            // children, and ButtonOK_Click has to run before the listeners PersonalizeUiControl
+            // adds when it is loaded.
             Loaded += EditTileControl_Loaded;
-            Unloaded += EditTileControl_Unloaded;
 
             IsVisibleChanged += EditTileControl_IsVisibleChanged;
 
@@ -82,21 +84,6 @@ namespace ixvevo.SmartCenter.Controls
             backgroundWorker.RunWorkerCompleted += BackgroundWorkerRunWorkerCompleted;
             // Runs once per control; the completed handler detaches both worker handlers.
             backgroundWorker.RunWorkerAsync();
-        }
-
-        private void EditTileControl_Unloaded(object sender, RoutedEventArgs e)
-        {
-            // remove the event handlers
-
-            ButtonOK.Click -= ButtonOK_Click;
-            ButtonCancel.Click -= ButtonCancel_Click;
-
-            Loaded -= EditTileControl_Loaded;
-            Unloaded -= EditTileControl_Unloaded;
-
-            IsVisibleChanged -= EditTileControl_IsVisibleChanged;
-
-            ListBoxIcon.SelectionChanged -= ListBoxIcon_SelectionChanged;
         }
 
         private void EditTileControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -291,7 +278,7 @@ namespace ixvevo.SmartCenter.Controls
         private void TestUrlValidity()
         {
             //by default every other type of app should be valid since it's already set (when pressing ok it will leave if the app is not valid)
-            ButtonOK.IsEnabled = true;
+            ButtonOK.IsEnabled = !string.IsNullOrWhiteSpace(TextBoxDisplayName.Text);
 
             if (DataContext == null)
             {
@@ -321,7 +308,7 @@ namespace ixvevo.SmartCenter.Controls
             }
 
 
-            ButtonOK.IsEnabled = isUrlValid;
+            ButtonOK.IsEnabled = isUrlValid && !string.IsNullOrWhiteSpace(TextBoxDisplayName.Text);
         }
 
         private void TextBoxAppParameters_TextChanged(object sender, TextChangedEventArgs e)
@@ -412,7 +399,18 @@ namespace ixvevo.SmartCenter.Controls
                 CurrentHostedAppInfo.Ams.IconName = GetSelectedImageName();
                 ams.IconName = CurrentHostedAppInfo.Ams.IconName;
 
-                CurrentHostedAppInfo.Icon = IconLoader.LoadImageFromFile(CurrentHostedAppInfo.Ams.IconName);
+                if (string.IsNullOrEmpty(CurrentHostedAppInfo.Ams.IconName))
+                {
+                    CurrentHostedAppInfo.Icon = null;
+                }
+                else if (Path.IsPathRooted(CurrentHostedAppInfo.Ams.IconName))
+                {
+                    CurrentHostedAppInfo.Icon = IconLoader.LoadImageFromFile(CurrentHostedAppInfo.Ams.IconName);
+                }
+                else
+                {
+                    CurrentHostedAppInfo.Icon = IconLoader.LoadInternalPngIcon(CurrentHostedAppInfo.Ams.IconName);
+                }
                 ams.Icon = CurrentHostedAppInfo.Icon;
                 
                 //we do not want to allow attach
@@ -428,7 +426,7 @@ namespace ixvevo.SmartCenter.Controls
         private void TextBoxDisplayName_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Whitespace-only names disable OK. This handler and TestUrlValidity both set
-            // IsEnabled, so whichever runs last decides.
+            // IsEnabled; TestUrlValidity also checks the name.
             ButtonOK.IsEnabled = (TextBoxDisplayName.Text.Length > 0 && !string.IsNullOrWhiteSpace(TextBoxDisplayName.Text));
         }
     }
