@@ -523,7 +523,7 @@ namespace ixvevo.SmartCenter.Controls
                 else
                 {
                     imageFileList.Clear();
-                    this.Images.Clear();
+                    Dispatcher.Invoke(new Action(() => this.Images.Clear()));
                 }
                 // Only the top level of the folder is read. The extension test is case-insensitive
                 // and accepts only .jpg and .png, so .jpeg is skipped. FindAll returns a new list
@@ -746,7 +746,7 @@ namespace ixvevo.SmartCenter.Controls
             if (_selectedSerParallaxBackground == null)
             {
                 previewBackground = _backgroundList[ControlWindowDataContext.BackgroundName];
-                if (_selectedSerParallaxBackground == null)
+                if (previewBackground == null)
                 {
                     previewBackground = _backgroundList[NONE_BackgroundName];
                 }
