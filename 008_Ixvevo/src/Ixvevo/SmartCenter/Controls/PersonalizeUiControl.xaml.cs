@@ -146,7 +146,9 @@ namespace ixvevo.SmartCenter.Controls
 		   RectangleCover.IsVisibleChanged -= RectangleCoverIsVisibleChanged;
 
 		   RestoreDeletedAppControl.ButtonOK.Click -= RestoreDeletedAppControlButtonOkClick;
+		   RestoreDeletedAppControl.ButtonCancel.Click -= ButtonCancel_Click;
 		   CreateWebsiteControl.ButtonOK.Click -= CreateWebsiteButtonOkClick;
+		   CreateWebsiteControl.ButtonCancel.Click -= ButtonCancel_Click;
 	    }
         #endregion
 
@@ -479,7 +481,7 @@ namespace ixvevo.SmartCenter.Controls
 	       _previousSelectedIndex = PersonalizeListItemSelector.SelectedIndex;
 
 		   var hostedAppList = PersonalizeListItemSelector.ItemsSource as ObservableCollection<HostedApplicationInfo>;
-		   if (hostedAppList != null)
+		   if (hostedAppList != null && _previousSelectedIndex >= 0)
 		   {
 			  EditTileControl.CurrentHostedAppInfo = hostedAppList[_previousSelectedIndex];
 			  EditTileControl.SetDataContext(EditTileControl.CurrentHostedAppInfo.Ams);
@@ -561,6 +563,8 @@ namespace ixvevo.SmartCenter.Controls
 		                  var collection = PersonalizeListItemSelector.ItemsSource as ObservableCollection<HostedApplicationInfo>;
 		                  if (collection != null)
 		                  {
+			                 // The list was rebuilt, so the previous index may name another tile now.
+			                 _previousSelectedIndex = -1;
 			                 PersonalizeListItemSelector.SelectedIndex = -1;
 			                 PersonalizeListItemSelector.SelectedIndex = collection.IndexOf(EditTileControl.CurrentHostedAppInfo);
 
