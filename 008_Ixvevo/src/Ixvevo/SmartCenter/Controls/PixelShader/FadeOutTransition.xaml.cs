@@ -130,7 +130,10 @@ namespace ixvevo.SmartCenter.Controls.PixelShader
                 Win32.Win32.SetWindowPos(WindowHandle, new IntPtr(1), 
                     (int) Left, (int) Top, (int) Width, (int) Height,
                     20u);
-                Owner = _smartCenterApp.ControlWindow;
+                if (_smartCenterApp != null)
+                {
+                    Owner = _smartCenterApp.ControlWindow;
+                }
 
                 const double delayTime = 300;
                 // Returns keyboard focus to the control window and makes AnchorBarUC its focused
@@ -146,7 +149,10 @@ namespace ixvevo.SmartCenter.Controls.PixelShader
 
                 // Each call schedules its own action, so quick StartWait and StopWait calls each
                 // queue a focus reset.
-                Lib.Utility.DelayExecute(delayTime, action);
+                if (_smartCenterApp != null)
+                {
+                    Lib.Utility.DelayExecute(delayTime, action);
+                }
             }
         }
     }
