@@ -38,6 +38,8 @@ namespace ixvevo.SmartCenter.Controls
                 CommandManager.InvalidateRequerySuggested();
             };
             _dt.Start();
+            Loaded += (s, e) => { if (!_dt.IsEnabled) _dt.Start(); };
+            Unloaded += (s, e) => _dt.Stop();
         }
 
         public static readonly DependencyProperty ClockHourProperty =
