@@ -139,7 +139,7 @@ namespace ixvevo.SmartCenter.Controls.TileControls {
                 bordy.Opacity = 1;
             }
            
-            _chrome.Visibility = Visibility.Hidden;
+            if (_chrome != null) _chrome.Visibility = Visibility.Hidden;
             AppWindowToMinimizedMode();
             if (Ams != null && Ams.WindowHandle != IntPtr.Zero) {
                 // Posts the minimal-resource notice to the app window; restore posts the matching
@@ -233,7 +233,7 @@ namespace ixvevo.SmartCenter.Controls.TileControls {
                        _smartCenterApp.CurrentInfoViewMode == InfoViewMode.Large) {
                 LaunchToLargeView();
             }
-            _chrome.Visibility = Visibility.Visible;
+            if (_chrome != null) _chrome.Visibility = Visibility.Visible;
         }
 
         /// <summary>

@@ -193,6 +193,8 @@ namespace ixvevo.SmartCenter.Controls.TileControls
             // removes that subscription.
             ConnectAmsPropertyChanged();
 
+            HookControlWindowEvents();
+
             try
             {
 
@@ -226,6 +228,23 @@ namespace ixvevo.SmartCenter.Controls.TileControls
             catch { }
         }
 
+
+        private void HookControlWindowEvents()
+        {
+            if (_smartCenterApp == null)
+                return;
+
+            _smartCenterApp.ControlWindow.NormalWindow -= ControlWindow_NormalWindow;
+            _smartCenterApp.ControlWindow.BeforeWindowMinimize -= ControlWindow_BeforeWindowMinimize;
+            _smartCenterApp.ControlWindow.BeforeWindowRestore -= ControlWindow_BeforeWindowRestore;
+            _smartCenterApp.ControlWindow.CloseVisibleTileApp -= ControlWindow_CloseVisibleTileApp;
+            _smartCenterApp.ControlWindow.ScreenResolutionChanged -= ControlWindow_ScreenResolutionChanged;
+            _smartCenterApp.ControlWindow.NormalWindow += ControlWindow_NormalWindow;
+            _smartCenterApp.ControlWindow.BeforeWindowMinimize += ControlWindow_BeforeWindowMinimize;
+            _smartCenterApp.ControlWindow.BeforeWindowRestore += ControlWindow_BeforeWindowRestore;
+            _smartCenterApp.ControlWindow.CloseVisibleTileApp += ControlWindow_CloseVisibleTileApp;
+            _smartCenterApp.ControlWindow.ScreenResolutionChanged += ControlWindow_ScreenResolutionChanged;
+        }
 
         public void ConnectAmsPropertyChanged()
         {
@@ -288,7 +307,7 @@ namespace ixvevo.SmartCenter.Controls.TileControls
                         {
                             if (traceVTPanelSwapping.TraceInfo)
                             {
-                                Trace.WriteLine(String.Format(@"Swapping: Ams '{0}' ams '{1}'", Ams.DisplayName,
+                                Trace.WriteLine(String.Format(@"Swapping: Ams '{0}' ams '{1}'", Ams != null ? Ams.DisplayName : null,
                                                               swapAms.DisplayName));
                             }
 
@@ -667,13 +686,12 @@ namespace ixvevo.SmartCenter.Controls.TileControls
                 Rect rectPosition = _smartCenterApp.ControlWindow.GetLargeViewControlWindowRect();
 
 
-                // The cast applies to the sum before the division, so each coordinate is half the
-                // right or bottom edge, truncated. For example, Left 0 and Width 1920 give x =
-                // 960, which is the centre only when the rectangle starts at the origin.
+                // Each coordinate is the centre of the rectangle, truncated. For example, Left 100
+                // and Width 1920 give x = 1060.
                 var point = new ixvevo.SmartCenter.Win32.Win32.POINTAPI
                 {
-                    x = (int)(rectPosition.Left + rectPosition.Width) / 2,
-                    y = (int)(rectPosition.Top + rectPosition.Height) / 2
+                    x = (int)(rectPosition.Left + rectPosition.Width / 2),
+                    y = (int)(rectPosition.Top + rectPosition.Height / 2)
                 };
 
 
