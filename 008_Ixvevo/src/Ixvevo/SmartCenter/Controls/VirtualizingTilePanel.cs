@@ -384,9 +384,10 @@ namespace ixvevo.SmartCenter.Controls
             if (traceVTPanelMouse.TraceInfo)
                 Trace.WriteLine("TilePanel PreviewMouseDown");
 
+            Point screenPoint = PointToScreen(_mouseDownPositionInPanel);
             Win32.Win32.POINTAPI dragPoint = new Win32.Win32.POINTAPI();
-            dragPoint.x = (int)_mouseDownPositionInPanel.X;
-            dragPoint.y = (int)_mouseDownPositionInPanel.Y;
+            dragPoint.x = (int)screenPoint.X;
+            dragPoint.y = (int)screenPoint.Y;
             IntPtr dragHandle = Win32.Win32.WindowFromPoint(dragPoint);
             if ((_App.ControlWindow.WindowHandle.Equals(dragHandle) == false))
             {
@@ -429,6 +430,8 @@ namespace ixvevo.SmartCenter.Controls
             CaptureMouse();
             ignoreCaptureMove = true;
             mouseDownTime = DateTime.Now;
+            // Ends any running timer animation so it does not move the row during the drag.
+            _bStopAnimation = true;
             // The Completed handlers are detached first so that the interrupted bounce neither
             // commits its target nor raises StopScrolling.
             RemoveListEndAnimationCompletedHandlers();
@@ -612,6 +615,7 @@ namespace ixvevo.SmartCenter.Controls
 
             // Reset mouse down position (new events will appear after this, so set it before raising them)
             _mouseDownPositionInPanel = new Point(SmartCenterApp.OffScreenPos, SmartCenterApp.OffScreenPos);
+            _mouseDownPositionInWindow = new Point(SmartCenterApp.OffScreenPos, SmartCenterApp.OffScreenPos);
 
             // Flick Event
             if (timeSpan.TotalMilliseconds < FlickMaxTimeSpan && Math.Abs(movement.X) < FlickMaxMouseMovement && Math.Abs(movement.X) > FlickMinMouseMovement)
@@ -711,6 +715,7 @@ namespace ixvevo.SmartCenter.Controls
                 _listEndAnimation.To = _listEndAnimationTarget = -leftEdge;
                 // While the transform moves, each clock tick requests an arrange;
                 // ListEndAnimation_Completed detaches this handler again.
+                _listEndAnimation.CurrentTimeInvalidated -= new EventHandler(_listEndAnimation_CurrentTimeInvalidated);
                 _listEndAnimation.CurrentTimeInvalidated += new EventHandler(_listEndAnimation_CurrentTimeInvalidated);
                 _trans.BeginAnimation(TranslateTransform.XProperty, _listEndAnimation);
                 return;
@@ -724,6 +729,7 @@ namespace ixvevo.SmartCenter.Controls
                 _listEndAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(_listEndAnimationDuration));
                 _listEndAnimation.From = -_offset.X;
                 _listEndAnimation.To = _listEndAnimationTarget = -rightEdge;
+                _listEndAnimation.CurrentTimeInvalidated -= new EventHandler(_listEndAnimation_CurrentTimeInvalidated);
                 _listEndAnimation.CurrentTimeInvalidated += new EventHandler(_listEndAnimation_CurrentTimeInvalidated);
                 _trans.BeginAnimation(TranslateTransform.XProperty, _listEndAnimation);
                 return;
@@ -990,8 +996,8 @@ namespace ixvevo.SmartCenter.Controls
         private void GenerateUnrealizedUIElement(int firstVisibleItemIndex, int lastVisibleItemIndex)
         {
             // Realizes containers through the item container generator. It starts at the first
-            // visible item and stops when the item index reaches the smaller of the item count and
-            // the pool size. New containers are inserted at the child index that matches their
+            // visible item, or earlier when fewer than the pool size of items follow it, and
+            // realizes at most the smaller of the item count and the pool size. New containers are inserted at the child index that matches their
             // generator position and prepared; every container returned, new or reused, is
             // measured at ChildSize. Children beyond the pool size are then removed.
             int count = ItemsControl.GetItemsOwner(this).Items.Count;
@@ -1010,6 +1016,7 @@ namespace ixvevo.SmartCenter.Controls
             var children = this.InternalChildren;
             IItemContainerGenerator generator = ItemContainerGenerator;
 
+            firstVisibleItemIndex = Math.Max(0, Math.Min(firstVisibleItemIndex, count - numberOfUIContainers));
             var startPos = generator.GeneratorPositionFromIndex(firstVisibleItemIndex);
             // An offset of 0 means the start item already has a container at startPos.Index;
             // otherwise a new container goes right after the realized container before it.
@@ -1022,7 +1029,7 @@ namespace ixvevo.SmartCenter.Controls
             // newlyRealized false, so they are measured again but not added a second time.
             using (generator.StartAt(startPos, GeneratorDirection.Forward, true))
             {
-                for (int itemIndex = firstVisibleItemIndex; itemIndex < Math.Min(count, numberOfUIContainers); itemIndex++)
+                for (int itemIndex = firstVisibleItemIndex; itemIndex < Math.Min(count, firstVisibleItemIndex + numberOfUIContainers); itemIndex++)
                 {
                     bool newlyRealized;
                     // Get or create the child
@@ -1108,11 +1115,11 @@ namespace ixvevo.SmartCenter.Controls
         /// <param name="generator"></param>
         private void RemoveExtraInternalChildren(IItemContainerGenerator generator)
         {
-            // Removes children from the pool size upward, first from the generator and then from
+            // Removes children beyond the pool size from the last one down, first from the generator and then from
             // the panel; a generator exception is traced and the panel child is removed anyway.
             if (Children.Count > numberOfUIContainers)
             {
-                for (int i = numberOfUIContainers; i < Children.Count; i++)
+                for (int i = Children.Count - 1; i >= numberOfUIContainers; i--)
                 {
                     GeneratorPosition childGeneratorPos = new GeneratorPosition(i, 0);
                     try
@@ -1864,10 +1871,9 @@ namespace ixvevo.SmartCenter.Controls
         private double GetRightEdgeOffset()
         {
             // Highest resting offset: extent minus viewport when the row is wider than the
-            // viewport, otherwise 0. With CenterEndItems it centres the tile at the last container
-            // index, Children.Count - 1.
+            // viewport, otherwise 0. With CenterEndItems it centres the last item of the list.
             if (CenterEndItems)
-                return GetCenteredTileOffset(Children.Count - 1);
+                return GetCenteredTileOffset(ItemsControl.GetItemsOwner(this).Items.Count - 1);
             if (_extent.Width > _viewport.Width)
                 return _extent.Width - _viewport.Width + _edgeDistance;
             return 0;
