@@ -136,9 +136,6 @@ namespace ixvevo.SmartCenter
 
         private void CreateWebsiteControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            this.Loaded -= new RoutedEventHandler(CreateWebsiteControl_Loaded);
-            this.Unloaded -= new RoutedEventHandler(CreateWebsiteControl_Unloaded);
-
             this.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(CreateWebsiteControl_IsVisibleChanged);
 
             this.KeyDown -= new KeyEventHandler(CreateWebsiteControl_KeyDown);
@@ -156,7 +153,16 @@ namespace ixvevo.SmartCenter
         {
             this.Focusable = true;
             WebsiteListItemSelector.Focusable = true;
+            TextBoxUrl.GotFocus -= new RoutedEventHandler(TextBoxUrl_GotFocus);
             TextBoxUrl.GotFocus += new RoutedEventHandler(TextBoxUrl_GotFocus);
+
+            this.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(CreateWebsiteControl_IsVisibleChanged);
+            this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(CreateWebsiteControl_IsVisibleChanged);
+            this.KeyDown -= new KeyEventHandler(CreateWebsiteControl_KeyDown);
+            this.KeyDown += new KeyEventHandler(CreateWebsiteControl_KeyDown);
+            WebsiteListItemSelector.DirectSelectionChanged -= new DirectManipulationListSelector.DirectSelectionChangedEventHandler(WebsiteListItemSelector_DirectSelectionChanged);
+            WebsiteListItemSelector.DirectSelectionChanged += new DirectManipulationListSelector.DirectSelectionChangedEventHandler(WebsiteListItemSelector_DirectSelectionChanged);
+            WebsiteListItemSelector.DataContext = this;
 
             // Sets the starting state of OK; TextChanged keeps it current after this.
             ButtonOK.IsEnabled = TextBoxUrl.Text.Length > 0;
@@ -225,7 +231,7 @@ namespace ixvevo.SmartCenter
 
             // Replacing the collection rebinds the selector. A null result leaves the list null
             // and raises no event.
-            FavoritesList = e.Result as ObservableCollection<FavoriteWrapper>;
+            FavoritesList = e.Error == null ? e.Result as ObservableCollection<FavoriteWrapper> : null;
 
             if (FavoritesList != null)
             {
