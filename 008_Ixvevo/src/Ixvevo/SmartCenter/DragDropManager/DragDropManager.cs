@@ -794,7 +794,7 @@ namespace ixvevo.SmartCenter.DragDropManager {
         }
 
         /// <summary>
-        /// Returns the grab offset at the given element's size: its Width and Height times the
+        /// Returns the grab offset at the given element's size: its actual width and height times the
         /// fractions in offsetPoint. For example, a 120x80 element with (0.25,0.25) gives (30,20).
         /// A null element or one that is not a FrameworkElement gives (0,0).
         /// </summary>
@@ -807,8 +807,8 @@ namespace ixvevo.SmartCenter.DragDropManager {
 
             var element = overlayElt as FrameworkElement;
             if (element != null) {
-                result.X = element.Width*offsetPoint.X;
-                result.Y = element.Height*offsetPoint.Y;
+                result.X = element.ActualWidth*offsetPoint.X;
+                result.Y = element.ActualHeight*offsetPoint.Y;
             }
 
             return result;
