@@ -93,15 +93,19 @@ namespace ixvevo.SmartCenter
                 }
                 else
                 {
-                    // An End or FadeOnly after ToLargeView waits 1500 minus the millisecond part
-                    // of the time since lastTime. For example, 400 gives a delay of 1100; in every
+                    // An End or FadeOnly after ToLargeView waits 1500 minus the total milliseconds
+                    // elapsed since lastTime. For example, 400 gives a delay of 1100; in every
                     // other case the delay stays 1.
                     if (lastTrans == TransTypes.ToLargeView)
                     {
-                        gap = DateTime.Now.Subtract(lastTime).Milliseconds;
+                        gap = DateTime.Now.Subtract(lastTime).TotalMilliseconds;
                         if (gap < 1500)
                         {
                             gap = 1500 - gap;
+                        }
+                        else
+                        {
+                            gap = 1;
                         }
                     }
                 }
