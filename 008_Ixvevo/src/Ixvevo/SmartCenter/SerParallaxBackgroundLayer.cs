@@ -63,7 +63,7 @@ namespace ixvevo.SmartCenter
             var thicknessConverter = new ThicknessConverter();
             // Parsed with a fixed en-US culture rather than the current one, so the stored margin
             // text is read the same way on every machine.
-            Thickness margin = (Thickness)thicknessConverter.ConvertFromString(null, System.Globalization.CultureInfo.CreateSpecificCulture("en-us"), Margin);
+            Thickness margin = String.IsNullOrEmpty(Margin) ? new Thickness() : (Thickness)thicknessConverter.ConvertFromString(null, System.Globalization.CultureInfo.CreateSpecificCulture("en-us"), Margin);
 
             ParallaxBackgroundLayer layer = new ParallaxBackgroundLayer
             {
