@@ -70,7 +70,11 @@ namespace ixvevo.SmartCenter.UIControls
         /// </summary>
         private void Background_Loaded(object sender, RoutedEventArgs e)
         {
+            this.Unloaded -= new RoutedEventHandler(Background_Unloaded);
+            this.Unloaded += new RoutedEventHandler(Background_Unloaded);
             backgroundImageList.DataContext = this;
+            // CleanUp clears the list's ItemsSource, which drops the XAML binding, so it is set again.
+            backgroundImageList.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("Images"));
             buttonReset.Click += new RoutedEventHandler(ButtonReset_Click);
             buttonPreview.Click += new RoutedEventHandler(ButtonPreview_Click);
             buttonWindowsWallpaper.Click += new RoutedEventHandler(ButtonWindowsWallpaper_Click);
@@ -78,6 +82,9 @@ namespace ixvevo.SmartCenter.UIControls
             backgroundImageList.SelectionChanged += new DirectManipulationListSelector.SelectionChangedEventHandler(BackgroundImageList_SelectionChanged);
 
             SetButtonLength();
+            _worker.DoWork -= new DoWorkEventHandler(_worker_DoWork);
+            _worker.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(_worker_RunWorkerCompleted);
+            InitizlizeBackgroundWorker();
             Open(false);
         }
         /// <summary>
@@ -172,6 +179,10 @@ namespace ixvevo.SmartCenter.UIControls
                 {
                     parameter = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
                 }
+                else
+                {
+                    parameter = BackgroundInfo.FolderPath;
+                }
                 
             }
             else
@@ -227,13 +238,14 @@ namespace ixvevo.SmartCenter.UIControls
                 else
                 {
                     imageFileList.Clear();
-                    Images.Clear();
+                    Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
+                      (Action)(() => Images.Clear()));
                 }
                 imageFileList.AddRange(directory.GetFiles());
 
                 if (_advancedOptions)
                 {
-                    imageFileList = imageFileList.FindAll(f => f.Extension.Equals("HPPelnoRexBackground*.jpg"));
+                    imageFileList = new List<FileInfo>(directory.GetFiles("HPPelnoRexBackground*.jpg"));
                 }
                 else
                 {
@@ -269,6 +281,19 @@ namespace ixvevo.SmartCenter.UIControls
             if (backgroundImageList.Items.Count > 0 && !string.IsNullOrEmpty(_app.SmartCenterSettings.BackgroundPicture))
             {
                 int index = GetSmartCenterBackgroundImageIndex();
+                if (index != int.MaxValue)
+                {
+                    string picture = imageFileList[index].FullName;
+                    index = int.MaxValue;
+                    for (int i = 0; i < Images.Count; i++)
+                    {
+                        if (Images[i].UriSource != null && Images[i].UriSource.LocalPath == picture)
+                        {
+                            index = i;
+                            break;
+                        }
+                    }
+                }
                 if (index == int.MaxValue)
                 {
                     if (_app.SmartCenterSettings.BackgroundPicture.Length > 0)
@@ -409,12 +434,12 @@ namespace ixvevo.SmartCenter.UIControls
         public void Open(bool advancedOptions)
         {
             textBoxPicturePath.Text = _app.SmartCenterSettings.BackgroundPicture;
+            _advancedOptions = advancedOptions;
             FillPictureListBox();
             if (textBoxPicturePath.Text.Length == 0)
             {
                 backgroundImageList.SelectedItem = null;
             }
-            _advancedOptions = advancedOptions;
             if (advancedOptions)
             {
                 labelPicturePath.Visibility = Visibility.Visible;
