@@ -61,8 +61,9 @@ namespace ixvevo.SmartCenter.UIControls
         {
             // Fires on every selection change, including the resets to 0 and -1 made by the
             // visibility handler.
-            TextBlockPath.Text = (ShortcutListItemSelector.SelectedItem as ShortcutWrapper).Target;
-            TextBlockParam.Text = (ShortcutListItemSelector.SelectedItem as ShortcutWrapper).Param;
+            var selected = ShortcutListItemSelector.SelectedItem as ShortcutWrapper;
+            TextBlockPath.Text = selected != null ? selected.Target : string.Empty;
+            TextBlockParam.Text = selected != null ? selected.Param : string.Empty;
         }
 
         void CreateProgramControl_Loaded(object sender, RoutedEventArgs e)
