@@ -58,7 +58,8 @@ namespace ixvevo.SmartCenter.UIControls
         {
             // Copies the selected favorite's URL into TextBlockUrl. That block is shown only if
             // Ctrl was held when the control became visible.
-            this.TextBlockUrl.Text = ((Lib.FavoriteWrapper)this.WebsiteListItemSelector.SelectedItem).URL;
+            Lib.FavoriteWrapper selectedFav = this.WebsiteListItemSelector.SelectedItem as Lib.FavoriteWrapper;
+            this.TextBlockUrl.Text = selectedFav != null ? selectedFav.URL : string.Empty;
         }
         /// <summary>
         /// Initializes a new instance of the CreateWebsiteControl class.
@@ -204,9 +205,9 @@ namespace ixvevo.SmartCenter.UIControls
         {
             // Runs back on the thread that started the worker, which is the UI thread here, so
             // setting the dependency property is allowed.
-            FavoritesList = e.Result as ObservableCollection<FavoriteWrapper>;
+            FavoritesList = e.Error == null ? e.Result as ObservableCollection<FavoriteWrapper> : null;
 
-            if (FavoritesList.Count == 0)
+            if (FavoritesList != null && FavoritesList.Count == 0)
             {
                 if (FavoritesCollectionFailed != null)
                 {
