@@ -97,7 +97,8 @@ namespace ixvevo.SmartCenter.UIControls
             this.TextBoxAppPath.TextChanged += new TextChangedEventHandler(TextBoxAppPath_TextChanged);
             // Sets OK's starting state from the text already in the box: enabled only for an
             // existing file whose name ends in .exe in any letter case.
-            if (File.Exists(TextBoxAppPath.Text) && TextBoxAppPath.Text.ToLowerInvariant().EndsWith(".exe"))
+            var path = FolderPathHelper.ExpandPathNestedEnvironmentVariables(TextBoxAppPath.Text);
+            if (File.Exists(path) && path.ToLowerInvariant().EndsWith(".exe"))
             {
                 ButtonOK.IsEnabled = true;                
             }
