@@ -167,6 +167,8 @@ namespace ixvevo.SmartCenter.UIControls
             EditTileControl.ButtonOK.Click -= EditTileControlDismissed;
             CreateNewTileControl.ButtonCancel.Click -= CreateNewTileControlDismissed;
             CreateNewTileControl.ButtonOK.Click -= CreateNewTileControlDismissed;
+            DeleteConfirmationControl.ButtonYes.Click -= ButtonYes_Click;
+            DeleteConfirmationControl.ButtonNo.Click -= ButtonNo_Click;
         }
 
         #region set and retrieve data methods
@@ -473,7 +475,7 @@ namespace ixvevo.SmartCenter.UIControls
             previousSelectedIndex = PersonalizeListItemSelector.SelectedIndex;
             // save the current tile in case the edit is cancelled
             AmsCollection spl = PersonalizeListItemSelector.ItemsSource as AmsCollection;
-            if (spl != null)
+            if (spl != null && previousSelectedIndex >= 0)
             {
                 // Uses the index just stored, so the edit dialog always points at the newly
                 // selected tile.
@@ -553,8 +555,8 @@ namespace ixvevo.SmartCenter.UIControls
                 // Going through -1 makes the next assignment a real change, and clearing
                 // previousSelectedIndex keeps ApplyChanges from writing the buffer onto whatever
                 // tile now sits at the old index.
-                PersonalizeListItemSelector.SelectedIndex = -1;
                 previousSelectedIndex = -1;
+                PersonalizeListItemSelector.SelectedIndex = -1;
                 PersonalizeListItemSelector.SelectedIndex = index;
             }
         }
