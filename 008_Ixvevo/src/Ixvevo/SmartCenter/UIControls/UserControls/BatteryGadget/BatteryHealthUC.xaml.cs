@@ -110,6 +110,7 @@ namespace ixvevo.SmartCenter.UIControls.UserControls.BatteryGadget
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // calculate width of the battery image
+            m_WidthTop = 0;
             for (int c = 1; c <= 5; c++)
             {
                 // Uses ActualWidth, so the value is only meaningful after layout, which is why
@@ -130,6 +131,8 @@ namespace ixvevo.SmartCenter.UIControls.UserControls.BatteryGadget
             // moves on later charge changes.
             if (this.Visibility == Visibility.Visible)
             {
+                _batteryStatus.PropertyChanged -=
+                    new PropertyChangedEventHandler(ListenForBatteryStatusChanges);
                 _batteryStatus.PropertyChanged +=
                     new PropertyChangedEventHandler(ListenForBatteryStatusChanges);
             }
