@@ -36,6 +36,13 @@ namespace ixvevo.SmartCenter.WindowManagement {
         private static int currentZorderAttemp; 
 
         /// <summary>
+        /// Windows and dispatcher used by the delayed Z-Order check
+        /// </summary>
+        private static IntPtr _pendingHostedAppWindowHandle;
+        private static IntPtr _pendingSmartCenterWindowHandle;
+        private static Dispatcher _pendingDispatcher;
+
+        /// <summary>
         /// Matches the signature of VerifyLargeViewWindowZOrder so the check can be passed to
         /// Dispatcher.Invoke.
         /// </summary>
@@ -116,7 +123,7 @@ namespace ixvevo.SmartCenter.WindowManagement {
                 return;
             }
             timer.Dispose();
-            Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Normal, new Function_IntPtr_IntPtr_Returning_Void(VerifyLargeViewWindowZOrder));
+            _pendingDispatcher.Invoke(DispatcherPriority.Normal, new Function_IntPtr_IntPtr_Returning_Void(VerifyLargeViewWindowZOrder), _pendingHostedAppWindowHandle, _pendingSmartCenterWindowHandle);
         }
 
         /// <summary>
@@ -165,6 +172,7 @@ namespace ixvevo.SmartCenter.WindowManagement {
                     BringToTop(hostedAppWindowHandle, (IntPtr)Win32.HWND_TOPMOST);
 
                     if (TmpChild.Equals(hostedAppWindowHandle)) {
+                        currentZorderAttemp = 0;
                         return;
                     }
                 }
@@ -184,9 +192,14 @@ namespace ixvevo.SmartCenter.WindowManagement {
 
             // Check Z-Order later in case windows where not yet settled on the stack when originally being moved
             if (currentZorderAttemp++ < VerifyZOrderAttempts) {
+                _pendingHostedAppWindowHandle = hostedAppWindowHandle;
+                _pendingSmartCenterWindowHandle = smartCenterWindowHandle;
+                _pendingDispatcher = Dispatcher.CurrentDispatcher;
                 _timer = new Timer(VerifyLargeViewWindowZOrderTimerProc);
                 // A period of zero disables repeats, so the check runs once, 500 ms later.
                 _timer.Change(500, 0);
+            } else {
+                currentZorderAttemp = 0;
             }
         }
 
