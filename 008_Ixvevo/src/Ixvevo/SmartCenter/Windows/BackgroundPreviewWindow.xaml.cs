@@ -30,6 +30,16 @@ namespace ixvevo.SmartCenter.Windows
 			_keyboardHook = new KeyboardHook();
 
 			_keyboardHook.KeyDown += _keyboardHook_KeyDown;
+
+            this.Closed += BackgroundPreviewWindow_Closed;
+        }
+
+        private void BackgroundPreviewWindow_Closed(object sender, System.EventArgs e)
+        {
+            _keyboardHook.KeyDown -= _keyboardHook_KeyDown;
+            var disposableHook = (object)_keyboardHook as System.IDisposable;
+            if (disposableHook != null)
+                disposableHook.Dispose();
         }
 
         private void _keyboardHook_KeyDown(object sender, KeyboardHookEventArgs e)
