@@ -144,7 +144,7 @@ namespace ixvevo.SmartCenter.Windows
 			if (Left >= 0 || Top >= 0)
 			{
 				var xPos = -(Width*_smartCenterApp.ScaleWidth) + 1;
-				var yPos = -(Height*_smartCenterApp.ScaleWidth) + 1;
+				var yPos = -(Height*_smartCenterApp.ScaleHeight) + 1;
 
 				Utility.DelayExecute(1, () =>
 											 {
@@ -177,7 +177,7 @@ namespace ixvevo.SmartCenter.Windows
 			var extendedStyle = Win32.GetWindowLong(wndHelper.Handle, Win32.GWL_EXSTYLE);
 
 			var xPos = -(Width*_smartCenterApp.ScaleWidth) + 1;
-			var yPos = -(Height*_smartCenterApp.ScaleWidth) + 1;
+			var yPos = -(Height*_smartCenterApp.ScaleHeight) + 1;
 
 			Utility.DelayExecute(1,
 				() => Win32.SetWindowPos(ChromeWindowHandle,
