@@ -608,7 +608,7 @@ namespace ixvevo.SmartCenter.Windows
             #endregion Handle power off or logoff
             else if (msg == Win32.Win32.WM_ACTIVATEAPP)
             {
-                if (lParam.ToInt32() == 1)
+                if (wParam.ToInt32() == 1)
                 {
                     BringToTop(_smartCenterApp.ControlWindow.WindowHandle, new IntPtr(-1));
                 }
@@ -846,7 +846,7 @@ namespace ixvevo.SmartCenter.Windows
             Left = 0;
             Top = 0;
 
-            if (!_smartCenterApp.IsMinimized || !_smartCenterApp.IsHidden)
+            if (!_smartCenterApp.IsMinimized && !_smartCenterApp.IsHidden)
             {
                 Win32.Win32.SetWindowPos(WindowHandle, new IntPtr(-1), 0, 0, (int)Width, (int)Height, 0x0040 | 0x0020);
             }
@@ -1217,6 +1217,10 @@ namespace ixvevo.SmartCenter.Windows
             catch (Exception ex)
             {
                 Trace.WriteLine(MethodInfo.GetCurrentMethod().ReflectedType.FullName + "." + MethodInfo.GetCurrentMethod().Name + "\n" + ex.Message + "\n\n" + ex.StackTrace);
+                if (TopScrollerItemsControl.AmsItemsControl != null && AmsCollectionManager != null && AmsCollectionManager.TopCollection != null)
+                {
+                    TopScrollerItemsControl.AmsItemsControl.ItemsSource = AmsCollectionManager.TopCollection.VisibleSettings;
+                }
             }
         }
         #endregion
@@ -1234,7 +1238,7 @@ namespace ixvevo.SmartCenter.Windows
                 {
                     FrameRateHigh = mediaControl.FrameRate;
                 }
-                if (mediaControl.FrameRate < FrameRateLow)
+                if (FrameRateLow == 0 || mediaControl.FrameRate < FrameRateLow)
                 {
                     FrameRateLow = mediaControl.FrameRate;
                 }
@@ -1385,7 +1389,7 @@ namespace ixvevo.SmartCenter.Windows
 
             Point screenTopLeft = gt.Transform(new Point(0, 0));  // left, top 
 
-            Point toScreen = element.PointToScreen(screenTopLeft);
+            Point toScreen = element.PointToScreen(new Point(0, 0));
 
             Rect rect = new System.Windows.Rect(toScreen.X, toScreen.Y, ((FrameworkElement)element).ActualWidth, ((FrameworkElement)element).ActualHeight);
 
