@@ -29,7 +29,8 @@ namespace ixvevo.SmartCenter
 
             //We only remove this object since GetNextData looked at ObjectList[0]. If for some
             //reason our Queue object was used, we skip this and don't modify ObjectList
-            ObjectList.Remove(data);
+            lock (ObjectList)
+                ObjectList.Remove(data);
 
             // A null item clears HasPendingTasks, so the worker sleeps until the next TaskAdded or
             // Terminate.
@@ -51,7 +52,8 @@ namespace ixvevo.SmartCenter
                         //This TilePage is good, but there were no smartapps loaded in it, ie: it is a new page that we need
                         //to daisy chain paint. We can read these kids left to right in the Xaml because we will not allow window
                         //resizing. 
-                        ObjectList.Add(data);
+                        lock (ObjectList)
+                            ObjectList.Add(data);
                     }
                 }
             }
