@@ -51,9 +51,9 @@ namespace ixvevo.SmartCenter.AmsConfig
         /// Path, visibility, showing state and index go straight to the fields, so the IsVisible
         /// setter's close and notification never run here. Section and DisplayName do pass through
         /// their setters, but with no control or listener yet and IsVisible still false, they only
-        /// store the values. LocalizedDisplayNames ends up as the same instance as org's, so
-        /// SetCustomDisplayName on either entry changes the names of both. InitialCollectionIndex
-        /// is reset to int.MaxValue rather than copied.
+        /// store the values. FilterInclude, FilterExclude and LocalizedDisplayNames get their own
+        /// instances copied from org's, so SetCustomDisplayName on one entry leaves the other's
+        /// names alone. InitialCollectionIndex is reset to int.MaxValue rather than copied.
         /// </summary>
         public AppManagementSetting(AppManagementSetting org)
         {
@@ -77,19 +77,39 @@ namespace ixvevo.SmartCenter.AmsConfig
             {
                 this.FilterInclude = new AMSFilter();
             }
-            this.FilterInclude = org.FilterInclude;
+            this.FilterInclude = CloneFilter(org.FilterInclude);
             if (this.FilterExclude == null)
             {
                 this.FilterExclude = new AMSFilter();
             }
-            this.FilterExclude = org.FilterExclude;
+            this.FilterExclude = CloneFilter(org.FilterExclude);
             if (this.LocalizedDisplayNames == null)
             {
                 this.LocalizedDisplayNames = new SerializableDictionary<string, string>();
             }
-            this.LocalizedDisplayNames = org.LocalizedDisplayNames;
+            if (org.LocalizedDisplayNames != null && org.LocalizedDisplayNames.HashTable != null)
+            {
+                this.LocalizedDisplayNames.HashTable = new System.Collections.Generic.Dictionary<string, string>(org.LocalizedDisplayNames.HashTable);
+                this.LocalizedDisplayNames.Name = org.LocalizedDisplayNames.Name;
+                this.LocalizedDisplayNames.Value = org.LocalizedDisplayNames.Value;
+            }
             this.InitialCollectionIndex = int.MaxValue;
             this.UseDefaultAutoPlay = org.UseDefaultAutoPlay;
+        }
+
+        private static AMSFilter CloneFilter(AMSFilter filter)
+        {
+            if (filter == null)
+            {
+                return new AMSFilter();
+            }
+            var serializer = new XmlSerializer(typeof(AMSFilter));
+            using (var stream = new System.IO.MemoryStream())
+            {
+                serializer.Serialize(stream, filter);
+                stream.Position = 0;
+                return (AMSFilter)serializer.Deserialize(stream);
+            }
         }
 
         #region Properties
