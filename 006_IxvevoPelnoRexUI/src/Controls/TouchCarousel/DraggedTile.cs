@@ -28,6 +28,8 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel
             // With Click detached, releasing the button raises OnDraggedTileDropped and not
             // CarouselTileClicked.
             this.Click -= CarouselTile_Click;
+            this.PreviewMouseMove -= DraggedTile_PreviewMouseMove;
+            this.PreviewMouseLeftButtonUp -= DraggedTile_PreviewMouseUp;
             this.PreviewMouseMove += DraggedTile_PreviewMouseMove;
             this.PreviewMouseLeftButtonUp += DraggedTile_PreviewMouseUp;
 
