@@ -110,8 +110,8 @@ namespace ixvevo.SmartCenter.AppManagement
         {
             // Returns the new file's path, or String.Empty when originalFile is missing or an
             // IOException occurs. The GUID-based target does not exist yet, so File.Copy without
-            // overwrite does not collide. If the delete fails after a good copy, the copy stays on
-            // disk but String.Empty is returned; UnauthorizedAccessException is not an IOException
+            // overwrite does not collide. If the delete fails after a good copy, the copy is removed
+            // again and String.Empty is returned; UnauthorizedAccessException is not an IOException
             // and propagates.
             if (File.Exists(originalFile))
             {
@@ -121,7 +121,16 @@ namespace ixvevo.SmartCenter.AppManagement
                     File.Copy(originalFile, extFilePath);
                     if (deleteOriginal)
                     {
-                        File.Delete(originalFile);
+                        try
+                        {
+                            File.Delete(originalFile);
+                        }
+                        catch (IOException)
+                        {
+                            // The source is still in place, so the new copy is removed again.
+                            File.Delete(extFilePath);
+                            throw;
+                        }
                     }
                     return extFilePath;
                 }
