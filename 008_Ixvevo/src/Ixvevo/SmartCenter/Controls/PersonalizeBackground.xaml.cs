@@ -1004,19 +1004,13 @@ namespace ixvevo.SmartCenter.Controls
 
         public int GetPersonalizeBackgroundImageIndex()
         {
-            // imageFileList must not be null here. The result indexes imageFileList, and the list
-            // control's items are assumed to be in the same order.
-            if (imageFileList.Count > 0)
+            // The result indexes Images, the list control's items, which skip files whose thumbnail
+            // could not be decoded, so it is matched by each thumbnail's file.
+            for (int i = 0; Images != null && i < Images.Count; i++)
             {
-                for (int i = 0; i < imageFileList.Count; i++)
+                if (Images[i].UriSource != null && Images[i].UriSource.LocalPath.Equals(_selectedBackgroundPhotoPath, System.StringComparison.CurrentCultureIgnoreCase))
                 {
-                    if (imageFileList[i].FullName.Equals(_selectedBackgroundPhotoPath, System.StringComparison.CurrentCultureIgnoreCase))
-                    {
-                        if (BackgroundImageListControl.Items.Count > 0)
-                        {
-                            return i;
-                        }
-                    }
+                    return i;
                 }
             }
             return -1;
