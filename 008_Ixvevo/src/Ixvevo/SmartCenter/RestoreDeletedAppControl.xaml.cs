@@ -69,10 +69,8 @@ namespace ixvevo.SmartCenter
 
         private void RestoreDeletedAppControl_Unloaded(object sender, RoutedEventArgs e)
         {
-          this.Loaded -= RestoreDeletedAppControlLoaded;
           IsVisibleChanged -= RestoreDeletedAppControlIsVisibleChanged;
           KeyDown -= RestoreDeletedAppControlKeyDown;
-          this.Unloaded -= new RoutedEventHandler(RestoreDeletedAppControl_Unloaded);
           
           // Drops the binding so the selector no longer holds the collection after unload.
           this.PelnoRexAppListItemSelector.ItemsSource = null;
@@ -133,6 +131,13 @@ namespace ixvevo.SmartCenter
         {
             this.Focusable = true;
             PelnoRexAppListItemSelector.Focusable = true;
+            // Unloaded dropped these and the selector's binding; a reload brings them back.
+            IsVisibleChanged -= RestoreDeletedAppControlIsVisibleChanged;
+            IsVisibleChanged += RestoreDeletedAppControlIsVisibleChanged;
+            KeyDown -= RestoreDeletedAppControlKeyDown;
+            KeyDown += RestoreDeletedAppControlKeyDown;
+            PelnoRexAppListItemSelector.DataContext = this;
+            PelnoRexAppListItemSelector.SetBinding(ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding("AmsColl"));
         }
 
         private void ButtonCancel_Click(object sender, RoutedEventArgs e)
