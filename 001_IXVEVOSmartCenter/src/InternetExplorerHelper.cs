@@ -139,10 +139,10 @@ namespace ixvevo.SmartCenter
             RegistryKey SIKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Internet Explorer\\CommandBar", true);
             if (SIKey != null)
             {
-                object OS_edit_stone = SIKey.GetValue("SmallIcons");
+                object smallIcons = SIKey.GetValue("SmallIcons");
                 // An existing CommandBar key is changed only when SmallIcons is already present; a
                 // missing value is left missing.
-                if (OS_edit_stone != null)
+                if (smallIcons != null)
                     SIKey.SetValue("SmallIcons", 0, RegistryValueKind.DWord);
 
                 SIKey.Close();
@@ -159,11 +159,11 @@ namespace ixvevo.SmartCenter
             RegistryKey Key = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Internet Explorer\\Zoom", true);
             if (Key != null)
             {
-                object OS_edit_stone = Key.GetValue("ZoomFactor");
-                object RZOS_edit_stone = Key.GetValue("ResetZoomOnStartup");
+                object zoomFactor = Key.GetValue("ZoomFactor");
+                object resetZoomOnStartup = Key.GetValue("ResetZoomOnStartup");
                 // Both zoom values must already exist before either is written; if only one
                 // exists, neither is touched.
-                if ((OS_edit_stone != null) && (RZOS_edit_stone != null))
+                if ((zoomFactor != null) && (resetZoomOnStartup != null))
                 {
                     // ZoomFactor 100000 is the value this code writes both for larger mode and for
                     // normal mode.
@@ -195,10 +195,10 @@ namespace ixvevo.SmartCenter
                     "Software\\Microsoft\\Internet Explorer\\CommandBar", true);
             if (SIKey != null)
             {
-                object OS_edit_stone = SIKey.GetValue("SmallIcons");
+                object smallIcons = SIKey.GetValue("SmallIcons");
                 // Unlike IELarger, nothing is created when the key is missing, so this only
                 // reverses values that already exist.
-                if (OS_edit_stone != null)
+                if (smallIcons != null)
                     SIKey.SetValue("SmallIcons", 1, RegistryValueKind.DWord);
 
                 SIKey.Close();
@@ -210,13 +210,13 @@ namespace ixvevo.SmartCenter
                     "Software\\Microsoft\\Internet Explorer\\Zoom", true);
             if (Key != null)
             {
-                object OS_edit_stone = Key.GetValue("ZoomFactor");
-                object RZOS_edit_stone = Key.GetValue("ResetZoomOnStartup");
-                if (OS_edit_stone != null)
+                object zoomFactor = Key.GetValue("ZoomFactor");
+                object resetZoomOnStartup = Key.GetValue("ResetZoomOnStartup");
+                if (zoomFactor != null)
                     Key.SetValue("ZoomFactor", 100000, RegistryValueKind.DWord);
                 // Each zoom value is restored on its own, unlike IELarger, which needs both values
                 // before writing either.
-                if (RZOS_edit_stone != null)
+                if (resetZoomOnStartup != null)
                     Key.SetValue("ResetZoomOnStartup", 1, RegistryValueKind.DWord);
                 Key.Close();
             }
