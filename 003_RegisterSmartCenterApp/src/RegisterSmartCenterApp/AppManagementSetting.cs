@@ -9,7 +9,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
@@ -91,13 +90,7 @@ namespace RegisterSmartCenterApp
             {
                 return new AMSFilter();
             }
-            var serializer = new XmlSerializer(typeof(AMSFilter));
-            using (var stream = new MemoryStream())
-            {
-                serializer.Serialize(stream, filter);
-                stream.Position = 0;
-                return (AMSFilter)serializer.Deserialize(stream);
-            }
+            return new AMSFilter { FilterLG = filter.FilterLG, FilterCtry = filter.FilterCtry, FilterLGCtry = filter.FilterLGCtry, FilterMemory = filter.FilterMemory };
         }
 
         #region ctrl params

@@ -103,13 +103,7 @@ namespace ixvevo.SmartCenter.AmsConfig
             {
                 return new AMSFilter();
             }
-            var serializer = new XmlSerializer(typeof(AMSFilter));
-            using (var stream = new System.IO.MemoryStream())
-            {
-                serializer.Serialize(stream, filter);
-                stream.Position = 0;
-                return (AMSFilter)serializer.Deserialize(stream);
-            }
+            return new AMSFilter { FilterLG = filter.FilterLG, FilterCtry = filter.FilterCtry, FilterLGCtry = filter.FilterLGCtry, FilterMemory = filter.FilterMemory };
         }
 
         #region Properties
