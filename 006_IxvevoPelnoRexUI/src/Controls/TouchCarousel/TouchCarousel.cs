@@ -120,6 +120,17 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
             ScrollPosition -= _autoScrollIncrement;
         }
 
+        /// <summary>
+        /// An empty carousel over a source collection, with pt inside it: in three-row basic mode the
+        /// whole row is then one drop target.
+        /// </summary>
+        private bool IsEmptyCarouselUnder(Point pt) {
+            return ItemsSource is ListCollectionView // Don't accept drops if the source collection is null
+                && Items.Count == 0
+                && pt.X >= 0 && pt.X <= ActualWidth // set drop target to a single carousel, no matter where the user's hovering
+                && pt.Y >= 0 && pt.Y <= ActualHeight;
+        }
+
         private void TouchCarousel_Loaded(object sender, RoutedEventArgs e) {
             // Reattach the handlers that Unloaded detached.
             RemoveHandler(DragRegion.DragRegionTearOutEvent, new DragRegionTearOutEventHandler(DragRegionTornOut));
@@ -280,10 +291,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
                     _lastInsertionPointX = _adornerTranslateTransform.X;
                 } else if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic
                     && UserInterfaceOverridesAndCustomizations.CarouselRowMode == CarouselRowMode.Three
-                    && ItemsSource is ListCollectionView// Don't accept drops if the source collection is null
-                    && Items.Count == 0
-                    && pt.X >= 0 && pt.X <= ActualWidth // set drop target to a single carousel, no matter where the user's hovering
-                    && pt.Y >= 0 && pt.Y <= ActualHeight) {
+                    && IsEmptyCarouselUnder(pt)) {
                     // Empty carousel in three-row basic mode: the whole row is one drop target.
                     // The marker is placed at the centre only once, while it is still hidden.
                     if (_adornerLayer.Opacity == 0) {
@@ -517,10 +525,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
                 if (insertionTile != null
                     || (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic
                         && UserInterfaceOverridesAndCustomizations.CarouselRowMode == CarouselRowMode.Three
-                        && ItemsSource is ListCollectionView
-                        && Items.Count == 0
-                        && pt.X >= 0 && pt.X <= ActualWidth
-                        && pt.Y >= 0 && pt.Y <= ActualHeight)) {
+                        && IsEmptyCarouselUnder(pt))) {
                     object containingObjectInsertionTile = (insertionTile != null) ? ItemContainerGenerator.ContainerFromItem(insertionTile.HostedApplicationInfo) : null;
                     int insertionIndex = (insertionTile != null) ? ItemContainerGenerator.IndexFromContainer((DependencyObject)containingObjectInsertionTile) : 0;
 
@@ -563,10 +568,7 @@ namespace Ixvevo.PelnoRex.UI.Controls.TouchCarousel {
                         }
                         listCollection.Insert(insertionIndex, sourceInfo);
                     } else if (UserInterfaceOverridesAndCustomizations.UiMode == UiMode.PelnoRexBasic && UserInterfaceOverridesAndCustomizations.CarouselRowMode == CarouselRowMode.Three) {
-                        if (ItemsSource is ListCollectionView// Don't accept drops if the source collection is null
-                            && Items.Count == 0
-                            && pt.X >= 0 && pt.X <= ActualWidth // set drop target to a single carousel, no matter where the user's hovering
-                            && pt.Y >= 0 && pt.Y <= ActualHeight) {
+                        if (IsEmptyCarouselUnder(pt)) {
                             // insert this one into the current carousel if it's empty (because you can't drop it into an item in it)
                             var sourceInfo = (HostedApplicationInfo)_originalTile.HostedApplicationInfo;
                             sourceInfo.MultiCollectionIndex = 0;
