@@ -70,7 +70,16 @@ namespace ixvevo.SmartCenter
                     if (CancelProcessing)
                         break;
 
-                    PerformTask();
+                    try
+                    {
+                        PerformTask();
+                    }
+                    catch (Exception e)
+                    {
+                        // A failing task is dropped, and the loop goes on with the next one.
+                        if (_traceSmartWorker.TraceError)
+                            Trace.WriteLine("SmartWorker task failed: " + e.Message);
+                    }
                     if (!HasPendingTasks)
                         waitOn = WaitHandle.WaitAny(_waitHandles, -1, false);
                 } while (waitOn != 1); //start the cycle:

@@ -107,6 +107,20 @@ namespace SmartCenter.Tests
             Assert.True(allHandled.Wait(5000));
             processor.Terminate();
             lock (handled) Assert.Equal(new[] { "first", "second", "first" }, handled);
+
+            // A handler that throws on one item leaves the worker running for the next.
+            var afterFailure = new SmartQueueBackgroundProcessor<string>();
+            var goodHandled = new ManualResetEventSlim();
+            afterFailure.OnProcessTask += (string item, out bool tryAgain) =>
+            {
+                tryAgain = false;
+                if (item == "bad") throw new InvalidOperationException(item);
+                goodHandled.Set();
+                return true;
+            };
+            afterFailure.UpdateList(new ObservableCollection<string> { "bad", "good" });
+            Assert.True(goodHandled.Wait(5000));
+            afterFailure.Terminate();
         }
 
         [Fact]
