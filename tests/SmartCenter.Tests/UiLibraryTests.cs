@@ -11,6 +11,7 @@ using Ixvevo.PelnoRex.SmartletShared;
 using Ixvevo.PelnoRex.UI.Model.Messages;
 using Xunit;
 using DateTimeHelper = ui::Ixvevo.PelnoRex.UI.Utility.DateTimeHelper;
+using EmbeddedFileHelper = ui::Ixvevo.PelnoRex.UI.Utility.EmbeddedFileHelper;
 using ExternalResource = ui::Ixvevo.PelnoRex.SmartletShared.ExternalResource;
 using MessageResponseManager = ui::Ixvevo.PelnoRex.UI.Model.Messages.MessageResponseManager;
 using SmartletCategory = ui::Ixvevo.PelnoRex.UI.Model.SmartletCategory;
@@ -71,6 +72,12 @@ namespace SmartCenter.Tests
             Assert.Equal("/tmp/a.ink", Assert.IsType<Uri>(loaded[1].Value).OriginalString);
             Assert.Null(loaded["Other"]);
             Assert.Null(ExternalResource.Load(Path.Combine(DataHome, "missing.res")));
+
+            // The helper that writes the graffiti template out copies an embedded file byte for byte.
+            byte[] png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+            string written = Path.Combine(DataHome, "written.png");
+            EmbeddedFileHelper.WriteStreamToFile(new MemoryStream(png), written);
+            Assert.Equal(png, File.ReadAllBytes(written));
         }
 
         [Fact]

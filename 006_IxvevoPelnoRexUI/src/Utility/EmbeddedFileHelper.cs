@@ -92,17 +92,12 @@ namespace Ixvevo.PelnoRex.UI.Utility
 		/// <param name="filename">The filename.</param>
 		public static void WriteStreamToFile(Stream stream, string filename)
 		{
-			// Reads the whole stream as text and writes it with StreamWriter's default UTF-8
-			// encoding. FileMode.Create overwrites an existing file. Closing the reader also
-			// closes the caller's stream.
+			// Copies the bytes as they are, so a binary file is written unchanged. FileMode.Create
+			// overwrites an existing file. The caller's stream is closed afterwards.
 			using (FileStream outputStream = new FileStream(filename, FileMode.Create))
 			{
-				var sr = new StreamReader(stream);
-				var sw = new StreamWriter(outputStream);
-				sw.Write(sr.ReadToEnd());
-				sw.Flush();
-				sw.Close();
-				sr.Close();
+				stream.CopyTo(outputStream);
+				stream.Close();
 			}
 		}
 	}
