@@ -94,12 +94,12 @@ namespace ixvevo.SmartCenter.DragDropManager {
             traceDragDropMouse = new TraceSwitch("DragDropMouse", "Drag and drop mouse tracing", "0");
         }
 
-        public static void SetDragSourceAdvisor(DependencyObject depObj, bool isSet) {
-            depObj.SetValue(DragSourceAdvisorProperty, isSet);
+        public static void SetDragSourceAdvisor(DependencyObject depObj, IDragSourceAdvisor advisor) {
+            depObj.SetValue(DragSourceAdvisorProperty, advisor);
         }
 
-        public static void SetDropTargetAdvisor(DependencyObject depObj, bool isSet) {
-            depObj.SetValue(DropTargetAdvisorProperty, isSet);
+        public static void SetDropTargetAdvisor(DependencyObject depObj, IDropTargetAdvisor advisor) {
+            depObj.SetValue(DropTargetAdvisorProperty, advisor);
         }
 
         /// <summary>
