@@ -116,7 +116,7 @@ namespace Ixvevo.PelnoRex.UI.Model.Messages
             watcher.Created += new FileSystemEventHandler(watcher_Created);
             watcher.EnableRaisingEvents = true;
             // The initial scan. Passing All with an empty name makes FullPath the folder itself.
-            // That scan reads every file in the folder, not only .xml ones.
+            // Like the watcher, that scan reads only the .xml files in the folder.
             OnMessage(this, new FileSystemEventArgs(WatcherChangeTypes.All, directory, String.Empty));
             return watcher;
         }
@@ -169,7 +169,7 @@ namespace Ixvevo.PelnoRex.UI.Model.Messages
         {
             if (e.ChangeType == WatcherChangeTypes.All)
             {
-                List<string> allFilePaths = Directory.GetFiles(e.FullPath).ToList();
+                List<string> allFilePaths = Directory.GetFiles(e.FullPath, "*.xml").ToList();
 
                 foreach (string allFilePath in allFilePaths)
                 {
