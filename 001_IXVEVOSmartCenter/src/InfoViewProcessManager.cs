@@ -9,7 +9,7 @@ namespace ixvevo.SmartCenter
 
     /// <summary>
     /// Holds at most one helper process at a time, either attached or started here, and caches its
-    /// main window handle until the process exits or is killed.
+    /// main window handle until the process exits, is killed or gives way to another.
     /// </summary>
     public class InfoViewProcessManager
     {
@@ -78,9 +78,18 @@ namespace ixvevo.SmartCenter
             {
                 // See if the AppPath we're given is already running, only if allowed
                 var processName = Path.GetFileNameWithoutExtension(AppPath);
+                var heldProcess = _currentProcess;
                 // Only an instance in the active console session is accepted, so copies run by
                 // other logged-on users are never attached.
                 _currentProcess = FindCurrentUserProcess(processName);
+                // The held process gives way to the one found: its exit hook is removed, and a
+                // window cached for another process is dropped.
+                if (heldProcess != null)
+                {
+                    heldProcess.Exited -= newProcess_Exited;
+                    if (_currentProcess == null || _currentProcess.Id != heldProcess.Id)
+                        _processMainWindowHandle = IntPtr.Zero;
+                }
 
                 if (_currentProcess != null && !_currentProcess.HasExited())
                 {
@@ -134,6 +143,8 @@ namespace ixvevo.SmartCenter
         private IntPtr AddExitHandlerAndReturnMainWindowHandle(Process newProcess)
         {
             newProcess.EnableRaisingEvents = true;
+            // Removed first, so a process hooked by an earlier launch gets one handler only.
+            newProcess.Exited -= newProcess_Exited;
             newProcess.Exited += newProcess_Exited;
             return GetMainWindowForProcess();
         }
