@@ -598,7 +598,16 @@ namespace ixvevo.SmartCenter.AppManagement
                     // GetProcessesByName expects the name without path or extension, so
                     // "C:\Apps\viewer.exe" becomes "viewer".
                     string appName = Path.GetFileNameWithoutExtension(AppPath);
+					Process heldProcess = CurrentProcess;
 					CurrentProcess = FindCurrentUserProcess(appName);
+					// The held process gives way to the one found: its exit hook is removed, and a
+					// window cached for another process is dropped.
+					if (heldProcess != null)
+					{
+						heldProcess.Exited -= newProcess_Exited;
+						if (CurrentProcess == null || CurrentProcess.Id != heldProcess.Id)
+							processMainWindowHandle = IntPtr.Zero;
+					}
                     
 					if (CurrentProcess != null && !CurrentProcess.HasExited)
 					{
@@ -647,6 +656,8 @@ namespace ixvevo.SmartCenter.AppManagement
 				// reported.
 				newProcess.EnableRaisingEvents = true;
 
+				// Removed first, so a process hooked by an earlier launch gets one handler only.
+				newProcess.Exited -= newProcess_Exited;
 				newProcess.Exited += newProcess_Exited;
 				
 				nint window = FindMainWindowForProcess(newProcess);
