@@ -58,9 +58,11 @@ namespace ixvevo.SmartCenter
             }
             try
             {
-                // The HRESULT is ignored; a failed launch leaves dwProcessId at zero, and
-                // GetProcessById then throws, which the catch turns into a null return.
+                // The HRESULT is ignored; a failed launch leaves dwProcessId at zero, which would
+                // name the idle process, so it returns null.
                 IELaunchURL(Url, out procInfo, IntPtr.Zero);
+                if (procInfo.dwProcessId == 0)
+                    return null;
                 // The process is looked up by id only; the native handles in procInfo are closed
                 // in the finally block.
                 Process p = Process.GetProcessById(procInfo.dwProcessId);
