@@ -84,7 +84,9 @@ namespace ixvevo.SmartCenter.AppManagement
 						var curApp = System.Windows.Application.Current as SmartCenterApp;
 						if (curApp != null)
 						{
-							ams = amsList.ToList().Find(ams1 => Find(curApp, ams1));
+							// The snapshot is taken under the lock UpdateList holds while it refills the list.
+							lock (amsList)
+								ams = amsList.ToList().Find(ams1 => Find(curApp, ams1));
 						}
 					}
 				}
@@ -181,8 +183,9 @@ namespace ixvevo.SmartCenter.AppManagement
 					}
 					ams = GetNextData();
 					// Removing the chosen entry keeps the fallback scan from returning it again on
-					// the next pass.
-					amsList.Remove(ams);
+					// the next pass. The lock is the one UpdateList holds while it refills the list.
+					lock (amsList)
+						amsList.Remove(ams);
 
 					if (ams != null)
 					{
