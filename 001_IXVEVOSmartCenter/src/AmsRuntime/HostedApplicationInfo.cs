@@ -51,10 +51,10 @@ namespace ixvevo.SmartCenter.AmsRuntime
             Int32 oldStyle = Win32.Win32.GetWindowLong(handle, Win32.Win32.GWL_EXSTYLE);
             Int32 newStyle = oldStyle | (int)Win32.Win32.WS_EX_TOPMOST;
             Win32.Win32.SetWindowLongPtr(handle, Win32.Win32.GWL_EXSTYLE, (IntPtr)newStyle);
-            // SetWindowPos follows the style write so the window applies the changed style. The
-            // zero position and size are passed with the same flag value used by the other two
-            // helpers.
-            Win32.Win32.SetWindowPos(handle, IntPtr.Zero, 0, 0, 0, 0, 1071u);
+            // The style bit alone does not move the window in the z-order. SetWindowPos with
+            // HWND_TOPMOST does, with the other two helpers' flags less SWP_NOZORDER, and it also
+            // applies the changed style.
+            Win32.Win32.SetWindowPos(handle, (IntPtr)Win32.Win32.HWND_TOPMOST, 0, 0, 0, 0, 1071u & ~Win32.Win32.SWP_NOZORDER);
         }
 
         /// <summary>

@@ -486,16 +486,16 @@ namespace ixvevo.SmartCenter.Controls.TileControls
 
 
 
-            // SWP_FRAMECHANGED makes Windows apply the changed style. NOMOVE, NOSIZE and NOZORDER
-            // make it ignore the zero position, size and insert-after arguments.
-            Win32.Win32.SetWindowPos(hWnd, IntPtr.Zero,
+            // SWP_FRAMECHANGED makes Windows apply the changed style. NOMOVE and NOSIZE make it
+            // ignore the zero position and size, and HWND_TOPMOST moves the window to the top,
+            // which the style bit alone does not.
+            Win32.Win32.SetWindowPos(hWnd, (IntPtr)Win32.Win32.HWND_TOPMOST,
                                     0, 0,
                                     0, 0,
                                     Win32.Win32.SWP_DRAWFRAME |
                                     Win32.Win32.SWP_FRAMECHANGED |
                                     Win32.Win32.SWP_NOMOVE |
-                                    Win32.Win32.SWP_NOSIZE |
-                                    Win32.Win32.SWP_NOZORDER);
+                                    Win32.Win32.SWP_NOSIZE);
 
         }
 
