@@ -1,7 +1,7 @@
 namespace Ixvevo.PelnoRex.UI.Controls
 {
     /// <summary>
-    /// The direction in which an ImageRectangle stretches its image.
+    /// The direction in which an ImageRectangle repeats its image.
     /// </summary>
     public enum FillDirection
     {
